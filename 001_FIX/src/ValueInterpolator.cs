@@ -1,0 +1,105 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+
+namespace FIX
+{
+    /// <summary>
+    /// Animates the float "value" property of any component, found by reflection, toward a target
+    /// over Duration seconds.
+    /// </summary>
+    public class ValueInterpolator : MonoBehaviour, IValueInterpolator
+    {
+        public Component Slider;
+        public double Duration = 1.0;
+
+        protected TimeNormalizer __tn = new TimeNormalizer();
+        protected Interpolator __valueInterpolator;
+        protected PropertyInfo __slider = null;
+        protected bool __animating = false;
+
+        public ValueInterpolator() {
+            // Handlers set in the constructor keep Animating in step; added subscribers run after
+            // them.
+            OnAnimationStart = () => { __animating = true; };
+            OnAnimationEnd = () => { __animating = false; };
+            __valueInterpolator = InstantiateValueInterpolator();
+        }
+        
+        public event AnimateStateChange OnAnimationStart;
+        public event AnimateStateChange OnAnimationEnd;
+        public delegate void AnimateStateChange();
+
+        public virtual Interpolator InstantiateValueInterpolator() =>
+        new LinearInterpolator();
+
+
+        public virtual void Awake() {
+            // The property is looked up once in Awake; a component without "value" leaves __slider
+            // null and all sets are ignored.
+            if (Slider != null) { __slider = Slider.GetType().GetProperty("value"); }
+        }
+
+        public virtual void Update() {
+            if (Slider != null) {
+                if (!double.IsNaN(__tn.Start)) {
+
+                    // Duration is reread every frame, so changing it mid-animation rescales
+                    // progress.
+                    __tn.Duration = Duration;
+                    double t = __tn.Normalize(Time.time);
+
+                    // Clamping to 1 and clearing Start ends the animation after one exact final
+                    // value.
+                    if (t >= 1.0) {
+                        t = 1.0;
+                        __tn.Start = double.NaN;
+                        OnAnimationEnd();
+                    }
+                    __setValue(__valueInterpolator.Interpolate(t));
+                }
+            }
+
+        }
+
+        public double TargetValue {
+            // Before any animated set this is NaN, since the range starts unset.
+            get => __valueInterpolator.End;
+            set => SetTargetValue(value);
+        }
+        double IValueInterpolator.Duration {
+            get => Duration;
+            set => Duration=value;
+        }
+        public bool Animating => __animating;
+
+
+        public void CancelInterpolation() {
+            // Jumps to the end value, but OnAnimationEnd is not raised, so Animating stays true.
+            __setValue(TargetValue);
+            __tn.Start = double.NaN;
+        }
+        public void SetTargetValue(double v, bool animate=true) {
+            // Without a resolved property there is nothing to animate, so the value is set
+            // directly.
+            if(animate && __slider != null) {
+                __valueInterpolator.SetRange(__getValue(), v);
+                __tn.Start = Time.time;
+                OnAnimationStart();
+            }
+            else {
+                __setValue(v);
+                __tn.Start = double.NaN;
+            }
+        }
+
+        protected virtual void __setValue(double v) {
+            if (Slider != null && __slider != null) { __slider.SetValue(Slider, (float)v); }
+        }
+        protected virtual double __getValue() =>
+            __slider == null ? double.NaN : (float)__slider.GetValue(Slider);
+    }//class ValueInterpolator
+
+
+}

@@ -1,0 +1,17 @@
+namespace GoogleMobileAds.Api
+{
+    /// <summary>
+    /// Unknown is 0, so an unset Gender is Unknown.
+    /// </summary>
+    public enum Gender
+    {
+        Unknown = 0,
+        Male = 1,
+        Female = 2,
+    }
+
+    public enum NativeAdType
+    {
+        CustomTemplate = 0,
+    }
+}
