@@ -13,5 +13,6 @@ namespace FIX.Zendano
         public RegionEndpoint Region;
         public string         AliasID;
         public int            MaxPlayerSessions;
+        public string         Domain;
     }
 }

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using FIX.Zendano.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 

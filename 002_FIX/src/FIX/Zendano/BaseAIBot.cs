@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using FIX.Zendano.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -23,6 +22,8 @@ namespace FIX.Zendano
         public LayerMask watchMask;
         public EAIState aiState;
         private bool isEndBoost;
+        private Vector2 destDirection;
+        private Vector2 curDirection;
         private static float initialDelayTick = 0.05f;
 
         /// <summary>
@@ -60,7 +61,7 @@ namespace FIX.Zendano
                 {
                     BattleCode = BaseGameManager.Instance.GetBattleCode();
                     string nick = UserName = BaseGameManager.Instance.GenerateBotName();
-                    networkPlayer.NetworknetworkUserName = nick;
+                    networkPlayer.networkUserName = nick;
                 }
                 else
                 {
@@ -450,7 +451,7 @@ namespace FIX.Zendano
                 if (NetworkManager.singleton)
                 {
 
-                    networkPlayer.CallRpcBeginSkill();
+                    networkPlayer.RpcBeginSkill();
                 }
             }
         }

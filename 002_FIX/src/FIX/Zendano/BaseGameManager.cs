@@ -517,7 +517,7 @@ namespace FIX.Zendano
 		void OnShowReward(BaseBlock block) {
 			var p = block as BasePlayer;
 			if (p) {
-				if (p.IsClientOverNetwork) p.networkPlayer.CallTargetShowReward(p.networkPlayer.connectionToClient, p.GetPlaySummary());
+				if (p.IsClientOverNetwork) p.networkPlayer.TargetShowReward(p.networkPlayer.connectionToClient, p.GetPlaySummary());
 			}
 		}
 
@@ -536,7 +536,7 @@ namespace FIX.Zendano
 				player.experience.Init();
 				yield return new WaitForSeconds(0.5f);
 				if (NetworkManager.singleton) {
-					player.networkPlayer.CallRpcSetPlayerPosition(this.FindRandomSpawnPos(this.playerMask));
+					player.networkPlayer.RpcSetPlayerPosition(this.FindRandomSpawnPos(this.playerMask));
 				} else {
 					player.transform.position =  this.FindRandomSpawnPos(this.playerMask);
 				}
@@ -563,7 +563,7 @@ namespace FIX.Zendano
 					player.IsDead = false;
 					player.PlayerState = EPlayerState.Idle;
                     if (NetworkManager.singleton) {
-                        player.networkPlayer.CallRpcRespawned();
+                        player.networkPlayer.RpcRespawned();
                     } else {
                         player.Respawned();
                     }
@@ -690,7 +690,7 @@ namespace FIX.Zendano
 				// spot where it spawned. The RPC applies the same delay on clients.
 				baseItem.DelayActiveCollision(1.5f);
 				if (NetworkManager.singleton) {
-					baseItem.networkItem.CallRpcDelayActiveCollision(1.5f);
+					baseItem.networkItem.RpcDelayActiveCollision(1.5f);
 				}
 
 				baseItem.rigidbody.AddForce((Vector2)randomVector * Random.Range(1.5f, 4f + spawnItemValue * 0.01f),

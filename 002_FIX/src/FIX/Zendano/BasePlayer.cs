@@ -39,6 +39,7 @@ namespace FIX.Zendano
         public Action EventBeginBoost;
         public Action EventEndBoost;
         public Action EventPlayerRespawned;
+        public Action<Vector2> EventContactDraw;
         #endregion
 
         #region Disposables
@@ -677,7 +678,7 @@ namespace FIX.Zendano
                 textName.text = UserName;
 
                 if (NetworkManager.singleton)
-                    networkPlayer.CallCmdSetName(UserName);
+                    networkPlayer.CmdSetName(UserName);
                 else if (BaseGameManager.Instance)
                     BattleCode = BaseGameManager.Instance.GetBattleCode();
                 else
@@ -744,7 +745,7 @@ namespace FIX.Zendano
                 }
             }
 
-            SpawnParticle((int)EParticleType.Respawn, transform.position);
+            SpawnParticle((int)EParticleType.Appear, transform.position);
 
             // Random.Range with int bounds excludes the upper bound, so this picks 0, 1 or 2:
             // Triangle, Square or Pentagon.
@@ -1316,10 +1317,10 @@ namespace FIX.Zendano
             }
 
             if (NetworkManagerController.IsServer)
-                networkPlayer.CallRpcStop(duration);
+                networkPlayer.RpcStop(duration);
 
             // Effects, sound, shake and vibration are played here only in single play. In a
-            // networked game they go through CallRpcStop.
+            // networked game they go through RpcStop.
             if (!NetworkManager.singleton)
             {
                 arrTwinkleRenderer[(int)ShapeType].sharedMaterial.SetColor("_Color", DataManager.C.whiteColor);
@@ -1476,7 +1477,7 @@ namespace FIX.Zendano
             // Only the max-level effect is pushed by RPC.
             if (NetworkManager.singleton && level == experience.MaxLevel)
             {
-                networkPlayer.CallRpcMaxLevelUp();
+                networkPlayer.RpcMaxLevelUp();
             }
         }
 
@@ -1493,7 +1494,7 @@ namespace FIX.Zendano
             if (skill.CanUse)
             {
                 if (NetworkManager.singleton)
-                    networkPlayer.CallCmdBeginSkill();
+                    networkPlayer.CmdBeginSkill();
                 else
                     skill.Activate();
             }
@@ -1522,7 +1523,7 @@ namespace FIX.Zendano
                 // effects start without waiting for the reply.
                 if (NetworkManagerController.IsClient)
                 {
-                    networkPlayer.CallCmdBeginBoost();
+                    networkPlayer.CmdBeginBoost();
                 }
 
                 PlayerState = EPlayerState.Boost;
@@ -1582,7 +1583,7 @@ namespace FIX.Zendano
             // only if still boosting.
             if (NetworkManagerController.IsClient)
             {
-                networkPlayer.CallCmdEndBoost();
+                networkPlayer.CmdEndBoost();
             }
             else
             {

@@ -118,7 +118,7 @@ namespace FIX.Zendano
 					// On a client the owner's network player is told the cooldown ended before
 					// CanUse is set locally.
 					if (NetworkManagerController.IsClient)
-						owner.networkPlayer.CallCmdEndSkillCooltime();
+						owner.networkPlayer.CmdEndSkillCooltime();
 					CanUse = true;
 					leftSkillCooltime = 0;
 				}

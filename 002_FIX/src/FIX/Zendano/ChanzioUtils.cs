@@ -26,7 +26,7 @@ namespace FIX.Zendano
             return false;
         }
 
-        static public void TwinkleMaterialColor(MeshRenderer renderer, Color color, float duration)
+        static public void TwinkleMaterialColor(this MeshRenderer renderer, Color color, float duration)
         {
             // Coroutines run on the UIManager instance, so that instance must exist and stay
             // active for the whole duration.
@@ -72,7 +72,7 @@ namespace FIX.Zendano
                 return null;
         }
 
-        static public void RaiseProtocolError(NetworkConnection conn, NetMsg.ProtocolErrorMessage msg)
+        static public void RaiseProtocolError(this NetworkConnection conn, NetMsg.ProtocolErrorMessage msg)
         {
             // Flushes before disconnecting so the error message goes out first.
             conn.Send(NetMsg.ProtocolError, msg);

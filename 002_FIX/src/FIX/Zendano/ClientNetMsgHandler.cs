@@ -1,7 +1,6 @@
 using System;
 using UnityEngine.Networking;
 
-using FIX.Util;
 
 namespace FIX.Zendano
 {

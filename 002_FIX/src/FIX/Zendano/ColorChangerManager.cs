@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections; // for IEnumerator
 using System.Collections.Generic; // for List<>()
 using DG.Tweening; // for ssetting color behavior/intermediary colors
-using FIX.FIXScene;
-using Debug = FIX.Debug;
 using UnityEngine.Networking;
 
 namespace FIX.Zendano

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Debug = FIX.Debug;
 using Guid = System.Guid;
 
 namespace FIX.Zendano

@@ -31,5 +31,10 @@ namespace FIX.Zendano
         /// Sets how many level rows DataManager.Init reads and the length of arrExperienceInfo.
         /// </summary>
         public int maxLevel;
+
+        /// <summary>
+        /// Half the play field's width and height; AI bots steer back inside it.
+        /// </summary>
+        public Vector2 halfFieldScale;
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using FIX.FIXScene;
 using Debug = UnityEngine.Debug;
 using System;
 using Guid = System.Guid;

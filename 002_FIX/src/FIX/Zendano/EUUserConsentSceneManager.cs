@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Debug = FIX.Debug;
 
 namespace FIX.Zendano {
     public class EUUserConsentSceneManager : MonoBehaviour {

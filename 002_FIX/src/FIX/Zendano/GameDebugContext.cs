@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
 using UnityEngine.Networking;
-using NetworkMsg=NetMsg;
 
 using System;
 

@@ -90,6 +90,9 @@ namespace FIX.Zendano {
 		public string IDS_scene_Help_sendFeedback;
 		public string IDS_scene_Help_privacyPolicy;
 
+		public string IDS_debug_error_button_ServiceRegion_autodetectFailed;
+		public string IDS_debug_error_button_ServiceRegion_autodetectFailed_listAware;
+
 		/// <summary>
 		/// Meant to take values from the fallback locale for strings left blank. As written the
 		/// body does nothing, so blank strings stay blank.

@@ -20,7 +20,7 @@ namespace FIX.Zendano {
 
 			// First-run setup runs only in Release mode and outside batch mode. Development builds
 			// always load Start.
-			if (ProgramConfig.Singleton.Mode == EnvMode.Release && !ProgramConfig.Singleton.BatchMode) {
+			if (ProgramConfig.Singleton.Env == EnvMode.Release && !ProgramConfig.Singleton.BatchMode) {
 				try {
 					// Launch counter stored as a string. Parsing it as UInt64 avoids int overflow.
 					var nbStart = UInt64.Parse(PlayerPrefs.GetString("FIX.Chanzio.NBStart", "0"));

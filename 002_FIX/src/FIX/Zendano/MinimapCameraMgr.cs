@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using NetworkMsg=NetMsg;
 
 
 namespace FIX.Zendano {

@@ -1,5 +1,4 @@
 using UnityEngine.Networking;
-using NetworkMsg=NetMsg;
 
 using UnityEngine;
 using Snart;
@@ -44,7 +43,7 @@ namespace FIX.Zendano {
 					}
 				}
 
-				CallRpcSpawnParticle(0, transform.position);
+				RpcSpawnParticle(0, transform.position);
 
 				// Sets the collider radius to 0.55 after spawning.
 				basePlayer.mainCollider.radius = 0.55f;

@@ -1,6 +1,5 @@
 using Aws.GameLift.Server;
 using Aws.GameLift.Server.Model;
-using FIX.SnartSharp.Networking.Native;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -13,6 +12,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.Networking.Types;
+using Debug = UnityEngine.Debug;
 namespace FIX.Zendano
 {
     public class NetworkManagerController : NetworkManager
@@ -49,7 +49,7 @@ namespace FIX.Zendano
 
         protected Amazon.GameLift.AmazonGameLiftClient __awsClient = null;
 
-        protected AWSConfig __awsConfig = null;
+        protected AWSConfig __awsConfig;
 
         public TimeSpan AWSOperationTimeout = TimeSpan.FromSeconds(20);
 

@@ -2,8 +2,6 @@ using System;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Networking;
-using ProjectChanzio;
-using FIX.Ranking;
 
 /* NetworkManager. 서버-클라간 데이터 동기화 관리 스크립트.
  * 
@@ -178,7 +176,7 @@ namespace FIX.Zendano
                 }
             }
 
-            CallRpcSpawnParticle((int)EParticleType.SpawnPlayer, transform.position);
+            RpcSpawnParticle((int)EParticleType.Appear, transform.position);
 
             basePlayer.mainCollider.radius = 0.55f;
             #endregion
@@ -216,19 +214,19 @@ namespace FIX.Zendano
         public override void InitServerData() 
         {
             base.InitServerData();
-            NetworknetworkBattleCode = basePlayer.BattleCode;
-            NetworknetworkFiveLevelCnt = basePlayer.FiveLevelCnt;
-            NetworknetworkAccel = basePlayer.Accel;
-            NetworknetworkMaxIdleSqrMagnitude = basePlayer.MaxIdleSqrMagnitude;
-            NetworknetworkMaxBoostSqrMagnitude = basePlayer.MaxBoostSqrMagnitude;
-            NetworknetworkBoostGauge = basePlayer.BoostGauge;
-            NetworknetworkBoostGaugeRecoveryPerSec = basePlayer.BoostGaugeRecoveryPerSec;
-            NetworknetworkBoostGaugeConsumptionPerSec = basePlayer.BoostGaugeConsumptionPerSec;
-            NetworknetworkVisibleRange = basePlayer.VisibleRange;
-            NetworknetworkAttackDelay = basePlayer.AttackDelay;
-            NetworknetworkFirstRanker = basePlayer.FirstRanker;
-            NetworknetworkTopRanker = basePlayer.TopRanker;
-            NetworknetworkPlayerState = basePlayer.PlayerState;
+            networkBattleCode = basePlayer.BattleCode;
+            networkFiveLevelCnt = basePlayer.FiveLevelCnt;
+            networkAccel = basePlayer.Accel;
+            networkMaxIdleSqrMagnitude = basePlayer.MaxIdleSqrMagnitude;
+            networkMaxBoostSqrMagnitude = basePlayer.MaxBoostSqrMagnitude;
+            networkBoostGauge = basePlayer.BoostGauge;
+            networkBoostGaugeRecoveryPerSec = basePlayer.BoostGaugeRecoveryPerSec;
+            networkBoostGaugeConsumptionPerSec = basePlayer.BoostGaugeConsumptionPerSec;
+            networkVisibleRange = basePlayer.VisibleRange;
+            networkAttackDelay = basePlayer.AttackDelay;
+            networkFirstRanker = basePlayer.FirstRanker;
+            networkTopRanker = basePlayer.TopRanker;
+            networkPlayerState = basePlayer.PlayerState;
         }
 
         public override void InitClientData()
@@ -264,180 +262,180 @@ namespace FIX.Zendano
         {
             basePlayer.UserName = userName;
 
-            NetworknetworkUserName = userName;
+            networkUserName = userName;
         }
 
         public void OnChangeUserName(string userName)
         {
-            NetworknetworkUserName = userName;
+            networkUserName = userName;
         }
 
         public void SyncBattleCode(int battleCode)
         {
             basePlayer.BattleCode = battleCode;
 
-            NetworknetworkBattleCode = battleCode;
+            networkBattleCode = battleCode;
         }
 
         public void OnChangeBattleCode(int battleCode)
         {
-            NetworknetworkBattleCode = battleCode;
+            networkBattleCode = battleCode;
         }
 
         public void SyncFiveLevelCnt(int fiveLevelCnt)
         {
             basePlayer.FiveLevelCnt = fiveLevelCnt;
 
-            NetworknetworkFiveLevelCnt = fiveLevelCnt;
+            networkFiveLevelCnt = fiveLevelCnt;
         }
 
         public void OnChangeFiveLevelCnt(int fiveLevelCnt)
         {
-            NetworknetworkFiveLevelCnt = fiveLevelCnt;
+            networkFiveLevelCnt = fiveLevelCnt;
         }
 
         public void SyncAccel(float accel)
         {
             basePlayer.Accel = accel;
 
-            NetworknetworkAccel = accel;
+            networkAccel = accel;
         }
 
         public void OnChangeAccel(float accel)
         {
-            NetworknetworkAccel = accel;
+            networkAccel = accel;
         }
 
         public void SyncMaxIdleSqrMagnitude(float maxIdleSqrMagnitude)
         {
             basePlayer.MaxIdleSqrMagnitude = maxIdleSqrMagnitude;
 
-            NetworknetworkMaxIdleSqrMagnitude = maxIdleSqrMagnitude;
+            networkMaxIdleSqrMagnitude = maxIdleSqrMagnitude;
         }
 
         public void OnChangeMaxIdleSqrMagnitude(float maxIdleSqrMagnitude)
         {
-            NetworknetworkMaxIdleSqrMagnitude = maxIdleSqrMagnitude;
+            networkMaxIdleSqrMagnitude = maxIdleSqrMagnitude;
         }
 
         public void SyncMaxBoostSqrMagnitude(float maxBoostSqrMagnitude)
         {
             basePlayer.MaxBoostSqrMagnitude = maxBoostSqrMagnitude;
 
-            NetworknetworkMaxBoostSqrMagnitude = maxBoostSqrMagnitude;
+            networkMaxBoostSqrMagnitude = maxBoostSqrMagnitude;
         }
 
         public void OnChangeMaxBoostSqrMagnitude(float maxBoostSqrMagnitude)
         {
-            NetworknetworkMaxBoostSqrMagnitude = maxBoostSqrMagnitude;
+            networkMaxBoostSqrMagnitude = maxBoostSqrMagnitude;
         }
 
         public void SyncMaxBoostGauge(float maxBoostGauge)
         {
             basePlayer.MaxBoostGauge = maxBoostGauge;
 
-            NetworknetworkMaxBoostGauge = maxBoostGauge;
+            networkMaxBoostGauge = maxBoostGauge;
         }
 
         public void OnChangeMaxBoostGauge(float maxBoostGauge)
         {
-            NetworknetworkMaxBoostGauge = maxBoostGauge;
+            networkMaxBoostGauge = maxBoostGauge;
         }
 
         public void SyncBoostGauge(float boostGauge)
         {
             basePlayer.BoostGauge = boostGauge;
 
-            NetworknetworkBoostGauge = boostGauge;
+            networkBoostGauge = boostGauge;
         }
 
         public void OnChangeBoostGauge(float boostGauge)
         {
-            NetworknetworkBoostGauge = boostGauge;
+            networkBoostGauge = boostGauge;
         }
 
         public void SyncBoostGaugeRecoveryPerSec(float boostGaugeRecoveryPerSec)
         {
             basePlayer.BoostGaugeRecoveryPerSec = boostGaugeRecoveryPerSec;
 
-            NetworknetworkBoostGaugeRecoveryPerSec = boostGaugeRecoveryPerSec;
+            networkBoostGaugeRecoveryPerSec = boostGaugeRecoveryPerSec;
         }
 
         public void OnChangeBoostGaugeRecoveryPerSec(float boostGaugeRecoveryPerSec)
         {
-            NetworknetworkBoostGaugeRecoveryPerSec = boostGaugeRecoveryPerSec;
+            networkBoostGaugeRecoveryPerSec = boostGaugeRecoveryPerSec;
         }
 
         public void SyncBoostGaugeConsumptionPerSec(float boostGaugeConsumptionPerSec)
         {
             basePlayer.BoostGaugeConsumptionPerSec = boostGaugeConsumptionPerSec;
 
-            NetworknetworkBoostGaugeConsumptionPerSec = boostGaugeConsumptionPerSec;
+            networkBoostGaugeConsumptionPerSec = boostGaugeConsumptionPerSec;
         }
 
         public void OnChangeBoostGaugeConsumptionPerSec(float boostGaugeConsumptionPerSec)
         {
-            NetworknetworkBoostGaugeConsumptionPerSec = boostGaugeConsumptionPerSec;
+            networkBoostGaugeConsumptionPerSec = boostGaugeConsumptionPerSec;
         }
 
         public void SyncVisibleRange(float visibleRange)
         {
             basePlayer.VisibleRange = visibleRange;
 
-            NetworknetworkVisibleRange = visibleRange;
+            networkVisibleRange = visibleRange;
         }
 
         public void OnChangeVisibleRange(float visibleRange)
         {
-            NetworknetworkVisibleRange = visibleRange;
+            networkVisibleRange = visibleRange;
         }
 
         public void SyncAttackDealy(float attackDelay)
         {
             basePlayer.AttackDelay = attackDelay;
 
-            NetworknetworkAttackDelay = attackDelay;
+            networkAttackDelay = attackDelay;
         }
 
         public void OnChangeAttackDealy(float attackDelay)
         {
-            NetworknetworkAttackDelay = attackDelay;
+            networkAttackDelay = attackDelay;
         }
 
         public void SyncFirstRanker(bool firstRanker)
         {
             basePlayer.FirstRanker = firstRanker;
 
-            NetworknetworkFirstRanker = firstRanker;
+            networkFirstRanker = firstRanker;
         }
 
         public void OnChangeFirstRanker(bool firstRanker)
         {
-            NetworknetworkFirstRanker = firstRanker;
+            networkFirstRanker = firstRanker;
         }
 
         public void SyncTopRanker(bool topRanker)
         {
             basePlayer.TopRanker = topRanker;
 
-            NetworknetworkTopRanker = topRanker;
+            networkTopRanker = topRanker;
         }
 
         public void OnChangeTopRanker(bool topRanker)
         {
-            NetworknetworkTopRanker = topRanker;
+            networkTopRanker = topRanker;
         }
 
         public void SyncPlayerState(EPlayerState playerState)
         {
             basePlayer.PlayerState = playerState;
 
-            NetworknetworkPlayerState = playerState;
+            networkPlayerState = playerState;
         }
 
         public void OnChangePlayerState(EPlayerState playerState)
         {
-            NetworknetworkPlayerState = playerState;
+            networkPlayerState = playerState;
         }
 
         #endregion
@@ -446,7 +444,7 @@ namespace FIX.Zendano
 
         public void OnContactDraw(Vector2 dir)
         {
-            CallRpcContactDraw(dir);
+            RpcContactDraw(dir);
         }
 
         [ClientRpc]
@@ -459,7 +457,7 @@ namespace FIX.Zendano
 
         public void OnTakeDamage(float damage)
         {
-            CallRpcTakeDamage(damage);
+            RpcTakeDamage(damage);
         }
 
         [ClientRpc]
@@ -474,7 +472,7 @@ namespace FIX.Zendano
 
         public void OnHeal(float healAmount)
         {
-            CallRpcHeal(healAmount);
+            RpcHeal(healAmount);
         }
 
         [ClientRpc]
@@ -508,7 +506,7 @@ namespace FIX.Zendano
         {
             networkSkill.baseSkill.Activate();
 
-            CallRpcBeginSkill();
+            RpcBeginSkill();
         }
 
         [ClientRpc]
@@ -537,12 +535,12 @@ namespace FIX.Zendano
             // when client scene loaded means local player instance generated, prepare timer for respawn
             // if client scene loaded during the timer works fine enough, the order can be changed(for loop)
 
-            NetworknetworkPlayerState = EPlayerState.Prepare;
+            networkPlayerState = EPlayerState.Prepare;
 
             Observable.IntervalFrame(20).First().Subscribe(_ =>
             {
-                NetworknetworkShapeType = (EShapeType)UnityEngine.Random.Range((int)EShapeType.Triangle, (int)EShapeType.Rect);
-                NetworknetworkPlayerState = EPlayerState.Idle;
+                networkShapeType = (EShapeType)UnityEngine.Random.Range((int)EShapeType.Triangle, (int)EShapeType.Pentagon + 1);
+                networkPlayerState = EPlayerState.Idle;
 
                 basePlayer.ChangeShapeType(networkShapeType);
             });

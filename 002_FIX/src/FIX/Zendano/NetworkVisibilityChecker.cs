@@ -137,11 +137,11 @@ namespace FIX.Zendano
 			// player's range decides.
 			if (localPlayer)
 			{
-				if (ZendanoUtils.CheckVisibleDistance(transform.position, player.transform.position, localPlayer.VisibleRange) == true)
+				if (ChanzioUtils.CheckVisibleDistance(transform.position, player.transform.position, localPlayer.VisibleRange) == true)
 					return true;
 			} else
 			{
-				if (ZendanoUtils.CheckVisibleDistance(transform.position, player.transform.position, player.VisibleRange) == true)
+				if (ChanzioUtils.CheckVisibleDistance(transform.position, player.transform.position, player.VisibleRange) == true)
 					return true;
 			}
 

@@ -57,7 +57,7 @@ namespace FIX.Zendano
         /// </summary>
         public async void OnOK()
         {
-            ZendanoUtils.SetInteractible(Interactibles, false);
+            ChanzioUtils.SetInteractible(Interactibles, false);
 
             if (AdManager.Singleton != null && AdManager.Singleton.isActiveAndEnabled)
             {
@@ -103,7 +103,7 @@ namespace FIX.Zendano
                     // With a network manager the server handles the respawn through a command;
                     // without one the game runs locally.
                     if (NetworkManager.singleton != null)
-                        DataManager.networkLocalPlayer.CallCmdRequestRespawn();
+                        DataManager.networkLocalPlayer.CmdRequestRespawn();
                     else
                         BaseGameManager.Instance.PlayerRespawn(DataManager.localPlayer);
                     break;
@@ -116,7 +116,7 @@ namespace FIX.Zendano
             if (AdManager.Singleton != null)
                 AdManager.Singleton.ClearManagedAd();
 
-            ZendanoUtils.SetInteractible(Interactibles, false);
+            ChanzioUtils.SetInteractible(Interactibles, false);
 
             GameOverPanel.transform.DOScale(0f, 0.2f).SetEase(Ease.InQuad);
             // The client is stopped only after the screen has faded to black, about 0.8s later.

@@ -144,8 +144,8 @@ namespace FIX.Zendano
                         Version = 6u,
                         Accepted = false,
                         ErrorCode = (req.ProtocolRevision < 6u)
-                                    ? NetMsg.HandshakeErrorCode.PROTOCOL_VERSION_LOW
-                                    : NetMsg.HandshakeErrorCode.PROTOCOL_VERSION_HIGH
+                                    ? NetMsg.HandshakeErrorCode.OUTDATED_CLIENT
+                                    : NetMsg.HandshakeErrorCode.OUTDATED_SERVER
                     });
             }
         }
@@ -181,7 +181,7 @@ namespace FIX.Zendano
                 state.ClearAdminStrike();
                 state.Tainted = true; // 가비지도 매우 중요한 정보가 담기게 된다. 따라서, 해당 유저가 서버에서 벗어난 것과 상관없이 유지되어야.
 
-                protagonist = ZendanoUtils.GetAssociatePlayer(rcv_msg.conn);
+                protagonist = ChanzioUtils.GetAssociatePlayer(rcv_msg.conn);
                 if (protagonist == null)
                 {
                     rep.ResultCode = NetMsg.DebugResultCode.NX_PLAYER;

@@ -1,5 +1,4 @@
 using Snart;
-using Snart.Network;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 
 using Snart;
-using Snart.Runtime;
 
 namespace FIX.Zendano {
 	/// <summary>

@@ -10,9 +10,7 @@ using UnityEngine.SceneManagement;
 using TMPro;
 
 using Snart;
-using Snart.Extensions;
 using UnityEngine.EventSystems;
-using Snart.Runtime;
 
 namespace FIX.Zendano {
 	/// <summary>

@@ -233,7 +233,7 @@ namespace FIX.Zendano
                     panelTutorialContinue.SetActive(false);
                     // The draw block is removed by hand because, unlike the blocks in the eat and
                     // damage stages, it is not killed as part of the stage.
-                    spawnDrawBlock.Dead();
+                    spawnDrawBlock.Dead(null);
                     break;
                 case ETutorialStage.Tutorial_5_LevelUp:
                     List<BaseBlock> spawnLevelUpBlock = new List<BaseBlock>();
@@ -275,7 +275,7 @@ namespace FIX.Zendano
                     player.experience.EventLevelUp -= onLevelUp;
                     for(int i = 0; i < spawnLevelUpBlock.Count; i++)
                     {
-                        spawnLevelUpBlock[i].Dead();
+                        spawnLevelUpBlock[i].Dead(null);
                     }
                     spawnLevelUpBlock.Clear();
                     uiManager.PanelExperience.SetActive(false);
@@ -302,7 +302,7 @@ namespace FIX.Zendano
                     arrPanelTutorial[10].SetActive(false);
                     for (int i = 0; i < spawnShapeInfoBlock.Count; i++)
                     {
-                        spawnShapeInfoBlock[i].Dead();
+                        spawnShapeInfoBlock[i].Dead(null);
                     }
                     spawnShapeInfoBlock.Clear();
                     //스퀘어 상태로 가서 파이브랑 만나면 크기 재고 트라이앵글이랑 만나면 크기를 재서 알려줌
@@ -318,7 +318,7 @@ namespace FIX.Zendano
                     arrPanelTutorial[11].SetActive(false);
                     for (int i = 0; i < spawnShapeInfoBlock.Count; i++)
                     {
-                        spawnShapeInfoBlock[i].Dead();
+                        spawnShapeInfoBlock[i].Dead(null);
                     }
                     spawnShapeInfoBlock.Clear();
                     //펜타곤~ 스쿼어, 트라이앵글
@@ -334,7 +334,7 @@ namespace FIX.Zendano
                     arrPanelTutorial[12].SetActive(false);
                     for (int i = 0; i < spawnShapeInfoBlock.Count; i++)
                     {
-                        spawnShapeInfoBlock[i].Dead();
+                        spawnShapeInfoBlock[i].Dead(null);
                     }
                     spawnShapeInfoBlock.Clear();
                     break;
@@ -387,7 +387,7 @@ namespace FIX.Zendano
                         // A death sets isRestart, which makes the do-while repeat the whole round
                         // from a fresh respawn.
                         yield return new WaitUntil(() => timer > 6 || isRestart);
-                        boostBot.Dead();
+                        boostBot.Dead(null);
                         // The bot object is destroyed 0.5 s after Dead, which gives Dead time to
                         // play out.
                         Destroy(boostBot.gameObject, 0.5f);
@@ -468,7 +468,7 @@ namespace FIX.Zendano
                         // This uses the same six-second survival rule as the boost stage. timer is
                         // advanced by Update only while tutorialStage is the boost or EMP stage.
                         yield return new WaitUntil(() => timer > 6 || isRestart);
-                        boostBot_1.Dead();
+                        boostBot_1.Dead(null);
                         Destroy(boostBot_1.gameObject, 0.5f);
                         isTouchScreen = false;
                         panelTutorialContinue.SetActive(true);

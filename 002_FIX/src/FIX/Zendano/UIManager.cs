@@ -1,8 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using FIXUnityUtils;
-using FIXUnityUtils.UDP;
-using SnartSharpCore;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 
 namespace SRDebugger.Services
 {
-    using Internal;
 
     public interface IDebugPanelService
     {
