@@ -4,14 +4,16 @@ using UnityEngine;
 namespace Start
 {
     /// <summary>
-    /// The start: hands the command line and the scene list to the stand-in player, which boots the
-    /// game and runs it until Application.Quit.
+    /// The start: registers the assets and the scene list, then hands the command line to the
+    /// stand-in player, which boots the game at the first scene and runs it until Application.Quit.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Player.Boot(args, "Main", typeof(FIX.Zendano.DataManager).Assembly);
+            Assets.Register();
+            Scenes.Register();
+            Player.Boot(args, Scenes.List[0], typeof(FIX.Zendano.DataManager).Assembly);
             return Player.Run(Console.In);
         }
     }

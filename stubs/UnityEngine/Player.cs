@@ -246,6 +246,20 @@ namespace UnityEngine
             }
         }
 
+        // Builds objects that stay out of every scene, as prefabs and assets do; Instantiate copies them in.
+        public static T Prefab<T>(Func<T> build)
+        {
+            var saved = Runtime.loadingScene;
+            Runtime.loadingScene = SceneManager.PrefabScene;
+            Runtime.deferDepth++;
+            try { return build(); }
+            finally
+            {
+                Runtime.deferDepth--;
+                Runtime.loadingScene = saved;
+            }
+        }
+
         // Ends every object and scene and resets time, so another boot starts clean (for tests).
         public static void Reset()
         {
@@ -260,6 +274,7 @@ namespace UnityEngine
             while (commands.TryDequeue(out _)) { }
             while (context.queue.TryDequeue(out _)) { }
             Application.quitRequested = false;
+            DG.Tweening.DOTween.tweens.Clear();
         }
     }
 }
