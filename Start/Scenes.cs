@@ -26,6 +26,92 @@ namespace Start
             SceneManager.Register("Main", MainScene);
             SceneManager.Register("Start", () => StartMenu(false));
             SceneManager.Register("TestStart", () => StartMenu(true));
+            SceneManager.Register("EUUserConsent", Consent);
+            SceneManager.Register("ServiceRegionSelector", RegionSelector);
+            SceneManager.Register("Settings", Settings);
+            SceneManager.Register("Help", Help);
+            // The tutorial's contents come with the game scenes; until then it loads empty.
+            SceneManager.Register("Tutorial", () => { });
+        }
+
+        // The personalised-ads question, over the scene that opened it.
+        static void Consent()
+        {
+            var canvas = Add<Canvas>("ConsentCanvas").transform;
+            var consent = Add<EUUserConsentSceneManager>("EUUserConsentSceneManager");
+            consent.TitleText = Add<Text>("TitleText", canvas);
+            consent.BanterText = Add<Text>("BanterText", canvas);
+            consent.QuestionText = Add<Text>("QuestionText", canvas);
+            consent.BodyText = Add<Text>("BodyText", canvas);
+            var learnMore = Button("OnLearnMoreButton", consent.OnLearnMoreButton, canvas);
+            consent.LearnMoreButtonText = Label<Text>("LearnMoreButtonText", learnMore);
+            var yes = Button("OnYesButton", consent.OnYesButton, canvas);
+            consent.YesButtonText = Label<Text>("YesButtonText", yes);
+            var no = Button("OnNoButton", consent.OnNoButton, canvas);
+            consent.NoButtonText = Label<Text>("NoButtonText", no);
+            consent.Interactibles = new Selectable[] { learnMore, yes, no };
+        }
+
+        static void RegionSelector()
+        {
+            var canvas = Add<Canvas>("RegionCanvas").transform;
+            var selector = Add<ServiceRegionSelectorManager>("ServiceRegionSelectorManager");
+            selector.TitleText = Add<Text>("TitleText", canvas);
+            selector.RegionDropdown = Add<Dropdown>("RegionDropdown", canvas);
+            selector.AutoDetectButton = Button("OnAutoDetect", selector.OnAutoDetect, canvas);
+            selector.AutodetectButtonText = Label<Text>("AutodetectButtonText", selector.AutoDetectButton);
+            selector.OKButton = Button("OnOk", selector.OnOk, canvas);
+            selector.OKButtonText = Label<Text>("OKButtonText", selector.OKButton);
+            selector.ProgressImage = Add<Image>("ProgressImage", canvas, false).gameObject;
+            selector.ErrorMessage = Add<Text>("ErrorMessage", canvas);
+            selector.Interactibles = new Selectable[] { selector.RegionDropdown, selector.AutoDetectButton, selector.OKButton };
+        }
+
+        // Volumes preview as the sliders move; every value is saved on OK.
+        static void Settings()
+        {
+            var canvas = Add<Canvas>("SettingsCanvas").transform;
+            var settings = Add<SettingsSceneManager>("SettingsSceneManager");
+            settings.OutputText = Add<Text>("OutputText", canvas);
+            settings.MasterText = Add<Text>("MasterText", canvas);
+            settings.MasterSlider = Add<Slider>("MasterSlider", canvas);
+            settings.MasterSlider.onValueChanged.AddListener(v => settings.OnMasterVolumeChanged());
+            settings.SFXText = Add<Text>("SFXText", canvas);
+            settings.SFXSlider = Add<Slider>("SFXSlider", canvas);
+            settings.SFXSlider.onValueChanged.AddListener(v => settings.OnSFXVolumeChanged());
+            settings.BGMText = Add<Text>("BGMText", canvas);
+            settings.BGMSlider = Add<Slider>("BGMSlider", canvas);
+            settings.BGMSlider.onValueChanged.AddListener(v => settings.OnBGMVolumeChanged());
+            settings.VibrationToggle = Add<Toggle>("VibrationToggle", canvas);
+            settings.VibrationToggleText = Label<Text>("VibrationToggleText", settings.VibrationToggle);
+            settings.PrivacyText = Add<Text>("PrivacyText", canvas);
+            settings.PersonalizedAdsToggle = Add<Toggle>("PersonalizedAdsToggle", canvas);
+            settings.PersonalizedAdsToggle.onValueChanged.AddListener(v => settings.OnPersonalizedAdsToggle());
+            settings.PersonalizedAdsButtonText = Label<Text>("PersonalizedAdsButtonText", settings.PersonalizedAdsToggle);
+            settings.ProblemReportToggle = Add<Toggle>("ProblemReportToggle", canvas);
+            settings.ProblemReportToggleText = Label<Text>("ProblemReportToggleText", settings.ProblemReportToggle);
+            var ok = Button("OnOK", settings.OnOK, canvas);
+            settings.OKButtonText = Label<Text>("OKButtonText", ok);
+            settings.Interactibles = new Selectable[] {
+                settings.MasterSlider, settings.SFXSlider, settings.BGMSlider, settings.VibrationToggle,
+                settings.PersonalizedAdsToggle, settings.ProblemReportToggle, ok,
+            };
+        }
+
+        static void Help()
+        {
+            var canvas = Add<Canvas>("HelpCanvas").transform;
+            var help = Add<HelpSceneManager>("HelpSceneManager");
+            help.TitleText = Add<Text>("TitleText", canvas);
+            var tutorial = Button("OnTutorialButton", help.OnTutorialButton, canvas);
+            help.TutorialButtonText = Label<Text>("TutorialButtonText", tutorial);
+            var feedback = Button("OnSendFeedbackButton", help.OnSendFeedbackButton, canvas);
+            help.SendFeedbackButtonText = Label<Text>("SendFeedbackButtonText", feedback);
+            var privacy = Button("OnPrivacyPolicyButton", help.OnPrivacyPolicyButton, canvas);
+            help.PrivacyPolicyButtonText = Label<Text>("PrivacyPolicyButtonText", privacy);
+            var ok = Button("OnOK", help.OnOK, canvas);
+            help.OKButtonText = Label<Text>("OKButtonText", ok);
+            help.Interactibles = new Selectable[] { tutorial, feedback, privacy, ok };
         }
 
         // The boot router, and the sound and ad managers that keep themselves across scenes.

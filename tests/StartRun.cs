@@ -26,3 +26,16 @@ sealed class StartRun
         return (stdout.Result + stderr.Result, p.ExitCode);
     }
 }
+
+static class Prefs
+{
+    // Writes a settings file as a finished first run leaves it (region chosen, first setup done).
+    public static StartRun AfterFirstRun(this StartRun run, string region = "us-west-2")
+    {
+        var dir = Path.Combine(run.ConfigHome, "unity3d", "DefaultCompany", "Zendano");
+        Directory.CreateDirectory(dir);
+        string Pref(string name, string value) => $"<pref name=\"{name}\" type=\"string\">{Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value))}</pref>";
+        File.WriteAllText(Path.Combine(dir, "prefs"), "<unity_prefs>" + Pref("FIX.Zendano.AWSRegion", region) + Pref("FIX.Chanzio.FirstSetup", "True") + "</unity_prefs>");
+        return run;
+    }
+}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Ping: an ICMP echo through .NET's Ping, finished on a pool thread.
+// Stand-in for UnityEngine.Ping: an ICMP echo through .NET's Ping, finished on a pool thread; one with no reply never finishes.
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -19,10 +19,11 @@ namespace UnityEngine
                 try
                 {
                     var reply = await ping.SendPingAsync(address, 5000).ConfigureAwait(false);
-                    if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) time = (int)reply.RoundtripTime;
+                    if (reply.Status != System.Net.NetworkInformation.IPStatus.Success) return;
+                    time = (int)reply.RoundtripTime;
+                    done = true;
                 }
-                catch (System.Exception) { }
-                done = true;
+                catch (System.Net.NetworkInformation.PingException) { }
             });
         }
 

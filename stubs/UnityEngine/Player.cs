@@ -122,7 +122,11 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.frameCount++;
 
-            if (Time.unscaledTime >= waitUntil && commands.TryDequeue(out var command)) Execute(command);
+            if (Time.unscaledTime >= waitUntil && commands.TryDequeue(out var command))
+            {
+                try { Execute(command); }
+                catch (Exception x) { Debug.LogException(x); }
+            }
             SceneManager.ProcessPending();
             Runtime.RunStarts();
 
@@ -220,7 +224,7 @@ namespace UnityEngine
                             var line = Describe(c);
                             if (line != null) lines.Add(line);
                         }
-                if (lines.Count == 0) continue;
+                if (lines.Count == 0 && scene == SceneManager.DontDestroyScene) continue;
                 o.WriteLine("[" + scene.name + "]");
                 foreach (var l in lines) o.WriteLine("  " + l);
             }

@@ -90,7 +90,7 @@ namespace UnityEngine.UI
     public class Toggle : Selectable
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        bool on;
+        bool on = true;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public bool isOn
         {

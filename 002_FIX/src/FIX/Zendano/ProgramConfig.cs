@@ -36,7 +36,7 @@ namespace FIX.Zendano
             public uint InitialBlocks, TotalBlocks, InitialItems, TotalItems, InitialAIs, TotalAIs;
         }
 
-        public static ProgramConfig Singleton { get; private set; }
+        public static ProgramConfig Singleton;
 
         public ProgramMode Mode = ProgramMode.CLIENT;
         public EnvMode Env = EnvMode.Release;

@@ -127,7 +127,10 @@ namespace FIX.Zendano {
 					if(stopwatch.Elapsed < timeoutDuration) {
 						// A busy-wait on the main thread: there is no await inside this loop, so
 						// frames stall until it exits.
-						list.RemoveAll((__PingData p) => p.WorkUnit.isDone);
+						list.RemoveAll((__PingData p) => {
+							if(p.WorkUnit.isDone) { p.Ping = p.WorkUnit.time; }
+							return p.WorkUnit.isDone;
+						});
 					} else { // timeout
 						// Pings still pending after the timeout are destroyed just below.
 						break; // clean up remaining work when timeout
