@@ -31,7 +31,7 @@ namespace UnityEngine
     public class Screen
     {
         public static int sleepTimeout { get; set; }
-        public static float dpi { get; set; } = 96f;
+        public static float dpi { get; internal set; } = 96f;
     }
 
     public class SleepTimeout

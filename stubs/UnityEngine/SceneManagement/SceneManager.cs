@@ -16,7 +16,7 @@ namespace UnityEngine.SceneManagement
         public string name => Data?.name;
         public bool isLoaded => Data?.loaded ?? false;
         internal bool isPrefab => Data?.prefab ?? false;
-        public bool IsValid() => Data != null && Data.loaded;
+        public bool IsValid() => Data != null && (Data.loaded || Data.loading);
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.handle == rhs.handle;
         public static bool operator !=(Scene lhs, Scene rhs) => lhs.handle != rhs.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
@@ -25,7 +25,7 @@ namespace UnityEngine.SceneManagement
 
     public class SceneManager
     {
-        internal class SceneData { public int handle; public string name; public bool loaded; public bool prefab; }
+        internal class SceneData { public int handle; public string name; public bool loaded, loading, prefab; }
 
         static readonly Dictionary<string, Action> setups = new Dictionary<string, Action>();
         static readonly List<SceneData> scenes = new List<SceneData>();
@@ -58,7 +58,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetSceneByName(string name)
         {
-            var data = scenes.FirstOrDefault(s => s.loaded && !s.prefab && s.name == name && s.handle != DontDestroyScene.handle);
+            var data = scenes.FirstOrDefault(s => (s.loaded || s.loading) && !s.prefab && s.name == name && s.handle != DontDestroyScene.handle);
             return data == null ? default : new Scene(data.handle);
         }
 
@@ -72,15 +72,20 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
             var op = new AsyncOperation();
-            pending.Add(() => Load(sceneName, setup, mode, op));
+            // As in Unity, the scene is there (valid, not yet loaded) from the call on.
+            var scene = Create(sceneName, false);
+            Find(scene.handle).loaded = false;
+            Find(scene.handle).loading = true;
+            pending.Add(() => Load(scene, setup, mode, op));
             return op;
         }
 
-        static void Load(string sceneName, Action setup, LoadSceneMode mode, AsyncOperation op)
+        static void Load(Scene scene, Action setup, LoadSceneMode mode, AsyncOperation op)
         {
             if (mode == LoadSceneMode.Single)
                 foreach (var s in Loaded().Where(s => s != DontDestroyScene).ToList()) Unload(s);
-            var scene = Create(sceneName, false);
+            Find(scene.handle).loading = false;
+            Find(scene.handle).loaded = true;
             Runtime.loadingScene = scene;
             Runtime.deferDepth++;
             try { setup(); }

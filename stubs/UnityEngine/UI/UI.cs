@@ -23,9 +23,17 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        static EventSystem assigned;
+        public static EventSystem current { get => assigned ? assigned : FindObjectOfType<EventSystem>(); set => assigned = value; }
         public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+        // Selecting an object tells its select handlers.
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            currentSelectedGameObject = selected;
+            if (selected == null) return;
+            foreach (var handler in selected.GetComponents<ISelectHandler>()) handler.OnSelect(new BaseEventData());
+        }
     }
 
     public class EventTrigger : MonoBehaviour
