@@ -15,7 +15,7 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isBatchMode { get; internal set; }
-        public static string version { get; set; } = "1.0";
+        public static string version { get; } = "1.0";
         public static string companyName { get; set; } = "DefaultCompany";
         public static string productName { get; set; } = "Game";
         public static int targetFrameRate { get; set; } = -1;

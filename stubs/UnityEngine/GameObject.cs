@@ -51,7 +51,6 @@ namespace UnityEngine
         public T GetComponent<T>() => components.Where(Alive).OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.Where(Alive).OfType<T>().ToArray();
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
-        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
 
         public void SetActive(bool value)
         {

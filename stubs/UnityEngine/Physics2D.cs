@@ -11,12 +11,10 @@ namespace UnityEngine
         internal Vector2 force;
         public Vector2 velocity { get; set; }
         public float drag { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
-            if (mode == ForceMode2D.Impulse) velocity += force * (1f / mass);
+            if (mode == ForceMode2D.Impulse) velocity += force;
             else this.force += force;
         }
     }
@@ -24,10 +22,9 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
         internal virtual float LocalRadius => 0.5f;
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
-        internal Vector2 Center => transform.position + transform.rotation * (Vector3)offset;
+        internal Vector2 Center => transform.position;
         internal float Radius { get { var s = transform.lossyScale; return LocalRadius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); } }
     }
 
@@ -40,7 +37,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
     }
 
@@ -83,8 +79,7 @@ namespace UnityEngine
         {
             foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
             {
-                if (body.isKinematic) { body.force = Vector2.zero; continue; }
-                body.velocity = (body.velocity + body.force * (dt / body.mass)) * (1f / (1f + body.drag * dt));
+                body.velocity = (body.velocity + body.force * dt) * (1f / (1f + body.drag * dt));
                 body.force = Vector2.zero;
                 body.transform.position += (Vector3)(body.velocity * dt);
             }
@@ -109,8 +104,8 @@ namespace UnityEngine
                     Separate(ra, rb, d, reach);
                     if (fresh)
                     {
-                        Send(a, "OnCollisionEnter2D", new Collision2D { collider = b, otherCollider = a });
-                        Send(b, "OnCollisionEnter2D", new Collision2D { collider = a, otherCollider = b });
+                        Send(a, "OnCollisionEnter2D", new Collision2D { collider = b });
+                        Send(b, "OnCollisionEnter2D", new Collision2D { collider = a });
                     }
                 }
             foreach (var (a, b) in touching.Where(p => !now.Contains(p)).ToList())
@@ -136,8 +131,7 @@ namespace UnityEngine
         // A simple push apart along the line between the centres, and no more closing speed.
         static void Separate(Rigidbody2D a, Rigidbody2D b, Vector2 d, float reach)
         {
-            bool movesA = a != null && !a.isKinematic, movesB = b != null && !b.isKinematic;
-            if (!movesA && !movesB) return;
+            bool movesA = a != null, movesB = b != null;
             var n = d.sqrMagnitude > 1e-8f ? d.normalized : new Vector2(1, 0);
             float overlap = reach - d.magnitude;
             float shareA = movesA && movesB ? 0.5f : movesA ? 1f : 0f;

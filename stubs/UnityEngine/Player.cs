@@ -120,7 +120,6 @@ namespace UnityEngine
             Time.unscaledTime += delta;
             Time.deltaTime = delta * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.frameCount++;
 
             if (Time.unscaledTime >= waitUntil && commands.TryDequeue(out var command))
             {
@@ -270,7 +269,6 @@ namespace UnityEngine
             Runtime.Reset();
             SceneManager.Reset();
             Time.time = Time.unscaledTime = 0;
-            Time.frameCount = 0;
             Time.timeScale = 1;
             waitUntil = 0;
             fixedAccumulator = 0;

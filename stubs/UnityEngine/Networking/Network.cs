@@ -8,7 +8,6 @@ namespace UnityEngine.Networking
 {
     public class PlayerController
     {
-        public short playerControllerId;
         public GameObject gameObject;
     }
 
@@ -108,7 +107,6 @@ namespace UnityEngine.Networking
     {
         public static NetworkManager singleton;
         public NetworkClient client;
-        public GameObject playerPrefab;
         public string networkAddress { get; set; } = "localhost";
         public int networkPort { get; set; } = 7777;
         public int maxConnections { get; set; } = 4;
