@@ -277,6 +277,8 @@ namespace UnityEngine
             while (context.queue.TryDequeue(out _)) { }
             Application.quitRequested = false;
             DG.Tweening.DOTween.tweens.Clear();
+            Input.held.Clear();
+            Input.axes.Clear();
         }
     }
 }

@@ -103,7 +103,8 @@ namespace UnityEngine
         {
             var m = FindMessage(c.GetType(), name);
             if (m == null) return false;
-            if (m.GetParameters().Length != args.Length) args = m.GetParameters().Length == 0 ? new object[0] : args;
+            // A message may be declared without the argument Unity offers it.
+            if (m.GetParameters().Length == 0) args = new object[0];
             try
             {
                 var result = m.Invoke(c, args);
@@ -234,7 +235,6 @@ namespace UnityEngine
             {
                 clone = CloneTree(source, parent, map);
                 clone.name = source.name + "(Clone)";
-                clone.transform.localPosition = source.transform.localPosition;
                 if (parent == null) clone.MoveToScene(SceneForNewObject());
                 if (position.HasValue) clone.transform.position = position.Value;
                 if (rotation.HasValue) clone.transform.rotation = rotation.Value;
