@@ -99,10 +99,10 @@ namespace UnityEngine
         }
 
         // Calls a message by name, as Unity does; an IEnumerator result runs as a coroutine.
-        internal static bool Send(Component c, string name, params object[] args)
+        internal static void Send(Component c, string name, params object[] args)
         {
             var m = FindMessage(c.GetType(), name);
-            if (m == null) return false;
+            if (m == null) return;
             // A message may be declared without the argument Unity offers it.
             if (m.GetParameters().Length == 0) args = new object[0];
             try
@@ -114,7 +114,6 @@ namespace UnityEngine
             {
                 Debug.LogException(x.InnerException ?? x);
             }
-            return true;
         }
 
         internal static void SendMessage(GameObject go, string name)

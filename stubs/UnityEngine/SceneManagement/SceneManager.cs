@@ -39,9 +39,9 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, Scene> activeSceneChanged;
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        static Scene Create(string name, bool prefab)
+        static Scene Create(string name, bool prefab, bool loaded = true)
         {
-            var data = new SceneData { handle = nextHandle++, name = name, loaded = true, prefab = prefab };
+            var data = new SceneData { handle = nextHandle++, name = name, loaded = loaded, loading = !loaded, prefab = prefab };
             scenes.Add(data);
             return new Scene(data.handle);
         }
@@ -73,9 +73,7 @@ namespace UnityEngine.SceneManagement
             }
             var op = new AsyncOperation();
             // As in Unity, the scene is there (valid, not yet loaded) from the call on.
-            var scene = Create(sceneName, false);
-            Find(scene.handle).loaded = false;
-            Find(scene.handle).loading = true;
+            var scene = Create(sceneName, false, false);
             pending.Add(() => Load(scene, setup, mode, op));
             return op;
         }
