@@ -32,6 +32,8 @@ namespace Start
             SceneManager.Register("Help", Help);
             // The tutorial's contents come with the game scenes; until then it loads empty.
             SceneManager.Register("Tutorial", () => { });
+            Prefabs.Register();
+            GameScenes.Register();
         }
 
         // The personalised-ads question, over the scene that opened it.

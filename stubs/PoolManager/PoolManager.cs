@@ -1,5 +1,6 @@
 // Stand-in for PoolManager: pools by name that spawn, reuse and despawn instances and send OnSpawned/OnDespawned.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace PathologicalGames
@@ -9,11 +10,11 @@ namespace PathologicalGames
         public static readonly SpawnPoolsDict Pools = new SpawnPoolsDict();
     }
 
+    // A pool is found by its name (its object's name unless set) among the pools in the loaded scenes.
     public class SpawnPoolsDict
     {
-        readonly Dictionary<string, SpawnPool> pools = new Dictionary<string, SpawnPool>();
-        public SpawnPool this[string key] => pools.TryGetValue(key, out var p) && p ? p : null;
-        internal void Add(SpawnPool pool) => pools[pool.poolName] = pool;
+        public SpawnPool this[string key]
+            => Object.FindObjectsOfType<SpawnPool>().FirstOrDefault(p => (p.poolName == "" ? p.name : p.poolName) == key);
     }
 
     public class SpawnPool : MonoBehaviour
@@ -21,12 +22,6 @@ namespace PathologicalGames
         public string poolName = "";
         readonly Dictionary<Transform, Transform> prefabOf = new Dictionary<Transform, Transform>();
         readonly Dictionary<Transform, Stack<Transform>> idle = new Dictionary<Transform, Stack<Transform>>();
-
-        void Awake()
-        {
-            if (poolName == "") poolName = gameObject.name;
-            PoolManager.Pools.Add(this);
-        }
 
         public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot)
         {

@@ -8,6 +8,8 @@ namespace UnityEngine
 
     public class Rigidbody2D : Component
     {
+        internal static readonly List<Rigidbody2D> all = new List<Rigidbody2D>();
+        public Rigidbody2D() { all.Add(this); }
         internal Vector2 force;
         public Vector2 velocity { get; set; }
         public float drag { get; set; }
@@ -21,6 +23,8 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
+        internal static readonly List<Collider2D> all = new List<Collider2D>();
+        public Collider2D() { all.Add(this); }
         public bool isTrigger { get; set; }
         internal virtual float LocalRadius => 0.5f;
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
@@ -44,8 +48,15 @@ namespace UnityEngine
     {
         static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
-        static List<Collider2D> Colliders(int layerMask) => Object.FindObjectsOfType<Collider2D>()
-            .Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0).ToList();
+        // Every live component of the kind that takes part: in a loaded scene, on an active object.
+        static List<T> InWorld<T>(List<T> all) where T : Component
+        {
+            all.RemoveAll(c => !Object.Alive(c));
+            return all.Where(c => c.gameObject != null && c.gameObject.activeInHierarchy && !c.gameObject.scene.isPrefab).ToList();
+        }
+
+        static List<Collider2D> Colliders(int layerMask)
+            => InWorld(Collider2D.all).Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0).ToList();
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => OverlapCircleAll(point, radius, ~0);
 
@@ -74,23 +85,32 @@ namespace UnityEngine
             return n;
         }
 
-        // One fixed step: move the bodies, then raise the messages for the pairs that touch.
+        // One fixed step: move the bodies, then raise the messages for the pairs that touch, found
+        // by sweeping the circles sorted by their left edge.
         internal static void Step(float dt)
         {
-            foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
+            foreach (var body in InWorld(Rigidbody2D.all))
             {
                 body.velocity = (body.velocity + body.force * dt) * (1f / (1f + body.drag * dt));
                 body.force = Vector2.zero;
                 body.transform.position += (Vector3)(body.velocity * dt);
             }
             var all = Colliders(~0);
+            int n = all.Count;
+            var centers = all.Select(c => c.Center).ToArray();
+            var radii = all.Select(c => c.Radius).ToArray();
+            var bodies = all.Select(c => c.attachedRigidbody).ToArray();
+            var order = Enumerable.Range(0, n).OrderBy(i => centers[i].x - radii[i]).ToArray();
             var now = new HashSet<(Collider2D, Collider2D)>();
-            for (int i = 0; i < all.Count; i++)
-                for (int j = i + 1; j < all.Count; j++)
+            for (int oi = 0; oi < n; oi++)
+                for (int oj = oi + 1; oj < n; oj++)
                 {
+                    int i = order[oi], j = order[oj];
+                    if (centers[j].x - radii[j] > centers[i].x + radii[i] + 1e-3f) break;
+                    if (j < i) (i, j) = (j, i);
                     Collider2D a = all[i], b = all[j];
-                    var ra = a.attachedRigidbody; var rb = b.attachedRigidbody;
-                    if ((ra == null && rb == null) || (ra != null && ra == rb)) continue;
+                    var ra = bodies[i]; var rb = bodies[j];
+                    if ((ra == null && rb == null) || (ra != null && ra == rb) || !a.enabled || !b.enabled) continue;
                     var d = b.Center - a.Center;
                     float reach = a.Radius + b.Radius;
                     if (d.sqrMagnitude >= reach * reach) continue;

@@ -130,12 +130,14 @@ namespace UnityEngine
             Runtime.RunStarts();
 
             fixedAccumulator += Time.deltaTime;
+            float frameTime = Time.time;
             Time.inFixedStep = true;
             try
             {
                 while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)
                 {
                     fixedAccumulator -= Time.fixedDeltaTime;
+                    Time.fixedTime = frameTime - fixedAccumulator;
                     Runtime.Broadcast("FixedUpdate");
                     Physics2D.Step(Time.fixedDeltaTime);
                 }

@@ -518,6 +518,7 @@ namespace FIX.Zendano
 			var p = block as BasePlayer;
 			if (p) {
 				if (p.IsClientOverNetwork) p.networkPlayer.TargetShowReward(p.networkPlayer.connectionToClient, p.GetPlaySummary());
+				else if (!NetworkManager.singleton && p.isLocalPlayer) p.ShowReward(p.GetPlaySummary());
 			}
 		}
 

@@ -67,6 +67,8 @@ namespace FIX.Zendano
         
         private void Awake()
         {
+            mainCollider = GetComponent<CircleCollider2D>();
+
             // Empty handlers let Invoke be called without a null check; OnDestroy sets the events
             // back to null.
             EventChangeOriginScale += (f) => { };

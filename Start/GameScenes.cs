@@ -1,0 +1,167 @@
+using System.Linq;
+using FIX;
+using FIX.Zendano;
+using PathologicalGames;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static Start.Build;
+using static Start.Prefabs;
+
+namespace Start
+{
+    /// <summary>
+    /// The game's scenes: the world played on one machine (Single), the HUD over it (GameUI), the
+    /// in-game menu (GameMenu) and the summary shown on death (GameSummary).
+    /// </summary>
+    static class GameScenes
+    {
+        public static void Register()
+        {
+            SceneManager.Register("Single", World);
+            SceneManager.Register("GameUI", GameUI);
+            SceneManager.Register("GameMenu", GameMenu);
+            SceneManager.Register("GameSummary", GameSummary);
+        }
+
+        // The field, its camera and the managers that fill it; objects that others look up in their
+        // Awake come first.
+        static void World()
+        {
+            var camera = Add<Camera>("Main Camera");
+            var cameraCtrl = camera.gameObject.AddComponent<CameraCtrl>();
+            cameraCtrl.camOffset = new Vector3(0, 0, -20);
+            camera.transform.position = cameraCtrl.camOffset;
+            cameraCtrl.fadePanel = Add<SpriteRenderer>("FadePanel", camera.transform);
+
+            var colors = Add<ColorChangerManager>("ColorChangerManager");
+            colors.triangleBlock = BlockPrefabs[0].GetComponent<BaseBlock>();
+            colors.squareBlock = BlockPrefabs[1].GetComponent<BaseBlock>();
+            colors.pentagonBlock = BlockPrefabs[2].GetComponent<BaseBlock>();
+            colors.basePlayer = PlayerPrefab.GetComponent<BasePlayer>();
+            colors.sampleMarkerColorMaterial = new Material { name = "Marker" };
+            colors.sampleTwinkleMaterial = new Material { name = "Twinkle" };
+
+            Add<SpawnPool>("ParticlePool");
+            Add<SpawnManager>("SpawnManager");
+            Add<BlockContainer>("BlockContainer");
+            Add<ItemContainer>("ItemContainer");
+            Add<UILoader>("UILoader");
+
+            var game = Add<BaseGameManager>("GameManager");
+            game.basePlayerPrefab = PlayerPrefab;
+            game.aiBotPrefab = AIBotPrefab;
+            game.arrBlockPrefab = BlockPrefabs;
+            game.arrItemPrefab = new[] { HealthPackPrefab, ExperiencePointPrefab };
+            game.itemExperiencePointPrefab = ExperiencePointPrefab;
+            game.playerMask = game.aiBotMask = Mask("Player", "PlayerTriangle", "PlayerSquare", "PlayerPentagon");
+            game.blockMask = Mask("Block");
+            game.itemMask = Mask("Item");
+            game.preAIBotSpawnCnt = 5;
+            game.playerSpawnPosition = Obj("PlayerSpawnPosition").transform;
+        }
+
+        // The HUD: score rows, boost and experience bars, level, skill buttons and the menu button.
+        static void GameUI()
+        {
+            var ui = Add<UIManager>("UIManager");
+            var front = Add<Canvas>("FrontCanvas").transform;
+            ui.panelFade = Add<Image>("PanelFade", front);
+
+            ui.mainCanvas = Obj("MainCanvas");
+            ui.mainCanvas.AddComponent<Canvas>();
+            ui.mainCanvasGroup = ui.mainCanvas.AddComponent<CanvasGroup>();
+            var main = ui.mainCanvas.transform;
+            ui.fastChangeCanvas = Obj("FastChangeCanvas");
+            ui.fastChangeCanvas.AddComponent<Canvas>();
+            ui.fastChangeCanvasGroup = ui.fastChangeCanvas.AddComponent<CanvasGroup>();
+            var fast = ui.fastChangeCanvas.transform;
+
+            ui.btnSetting = ui.BtnExit = Button("OnBtnExit", ui.OnBtnExit, main);
+            ui.PanelRank = Obj("PanelRank", main);
+            ui.arrUIScore = Enumerable.Range(0, 6).Select(i =>
+            {
+                var row = Add<UIScoreControl>("Score" + i, ui.PanelRank.transform);
+                row.PanelScore = row.gameObject.AddComponent<Image>();
+                row.TextRank = Label<TextMeshProUGUI>("TextRank" + i, row);
+                row.TextName = Label<Text>("TextName" + i, row);
+                row.TextLevel = Label<TextMeshProUGUI>("TextLevel" + i, row);
+                row.TextScore = Label<TextMeshProUGUI>("TextScore" + i, row);
+                return row;
+            }).ToArray();
+            ui.textUserCnt = Add<TextMeshProUGUI>("TextUserCnt", ui.PanelRank.transform);
+            ui.PanelMiniMap = Obj("PanelMiniMap", main);
+
+            ui.PanelBoost = Obj("PanelBoost", fast);
+            ui.SliderBoost = Bar("SliderBoost", ui.PanelBoost.transform);
+            ui.textBoostState = Add<TextMeshProUGUI>("TextBoostState", ui.PanelBoost.transform);
+            ui.textBoostState.text = "OFF";
+            ui.PanelExperience = Obj("PanelExperience", fast);
+            ui.SliderExperience = Bar("SliderExperience", ui.PanelExperience.transform);
+            ui.textLevel = Add<TextMeshProUGUI>("TextLevel", ui.PanelExperience.transform);
+            ui.textLevel.text = "Lv. 1";
+
+            ui.sprTriangle = new Sprite { name = "Triangle" };
+            ui.sprSquare = new Sprite { name = "Square" };
+            ui.sprPentagon = new Sprite { name = "Pentagon" };
+            ui.imgDanger = Add<Image>("ImgDanger", fast);
+            ui.imgDanger.enabled = false;
+            ui.arrTargetter = Enumerable.Range(0, 3).Select(i =>
+            {
+                var targetter = Add<UITargetter>("Targetter" + i, main);
+                var marker = Obj("Marker", targetter.transform);
+                marker.AddComponent<UIRotator>();
+                targetter.imgTargetter = marker.AddComponent<Image>();
+                return targetter;
+            }).ToArray();
+
+            ui.touchJoystick = Add<ETCJoystick>("Joystick", fast);
+            ui.btnBoost = Add<Button>("BtnBoost", fast);
+            ui.btnBoost.gameObject.AddComponent<EventTrigger>();
+            ui.btnEMP = Add<Button>("BtnEMP", fast);
+            ui.btnEMP.gameObject.AddComponent<EventTrigger>();
+            ui.imgEMP = Label<Image>("ImgEMP", ui.btnEMP);
+
+            ui.PingText = Add<Text>("PingText", main);
+            ui.FpsText = Add<Text>("FpsText", main);
+            Add<FPSTextControl>("Fps").Text = ui.FpsText;
+            ui.VersionText = Add<Text>("VersionText", main);
+            Add<VersionTextControl>("Version").VersionText = ui.VersionText;
+        }
+
+        static Slider Bar(string name, Transform parent)
+        {
+            var slider = Add<Slider>(name, parent);
+            var interpolator = slider.gameObject.AddComponent<LerpValueInterpolator>();
+            interpolator.Slider = slider;
+            interpolator.Duration = 0.3;
+            return slider;
+        }
+
+        static void GameMenu()
+        {
+            var canvas = Add<Canvas>("GameMenuCanvas").transform;
+            var menu = Add<GameMenuManager>("GameMenuManager");
+            var close = Button("OnBtnClose", menu.OnBtnClose, canvas);
+            var settings = Button("OnAppSettingsButton", menu.OnAppSettingsButton, canvas);
+            var disconnect = Button("OnBtnDisconnect", menu.OnBtnDisconnect, canvas);
+            menu.Interactibles = new Selectable[] { close, settings, disconnect };
+            menu.panelFade = Add<Image>("PanelFade", canvas, false);
+            menu.panelFade.color = Color.clear;
+        }
+
+        static void GameSummary()
+        {
+            var canvas = Add<Canvas>("GameSummaryCanvas").transform;
+            var reward = Add<RewardManager>("RewardManager");
+            reward.BackgroundImage = Add<Image>("BackgroundImage", canvas);
+            reward.GameOverPanel = Obj("GameOverPanel", canvas);
+            var panel = reward.GameOverPanel.transform;
+            reward.RespawnButton = Button("OnOK", reward.OnOK, panel);
+            reward.DisconnectButton = Button("OnDisconnectButton", reward.OnDisconnectButton, panel);
+            reward.Interactibles = new Selectable[] { reward.RespawnButton, reward.DisconnectButton };
+        }
+    }
+}
