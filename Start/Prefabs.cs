@@ -93,7 +93,7 @@ namespace Start
             player.markerRenderer.enabled = false;
             player.trail = Renderer<TrailRenderer>("Trail", root.transform);
 
-            player.attackRangeTrigger = Trigger("AttackRange", root.transform, 0.7f);
+            player.attackRangeTrigger = Trigger("AttackRange", root.transform, 1.2f);
             player.attack = player.attackRangeTrigger.gameObject.AddComponent<BaseAttackCtrl>();
             player.attack.mask = Mask("Block", "PlayerTriangle", "PlayerSquare", "PlayerPentagon");
 

@@ -13,7 +13,7 @@ using Xunit;
 [Collection("engine")]
 public class InProcessTests
 {
-    static StringWriter Boot(params string[] args)
+    internal static StringWriter Boot(params string[] args)
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "zendano-test-" + Guid.NewGuid().ToString("N")));
         Player.Reset();
