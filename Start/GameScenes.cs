@@ -152,16 +152,39 @@ namespace Start
             menu.panelFade.color = Color.clear;
         }
 
+        // The summary of the life that ended: its rows and counts, the countdown and the two ways on.
         static void GameSummary()
         {
             var canvas = Add<Canvas>("GameSummaryCanvas").transform;
             var reward = Add<RewardManager>("RewardManager");
             reward.BackgroundImage = Add<Image>("BackgroundImage", canvas);
+            reward.BackgroundImage.color = new Color(0, 0, 0, 0.5f);
             reward.GameOverPanel = Obj("GameOverPanel", canvas);
             var panel = reward.GameOverPanel.transform;
+            reward.PlayTimeRow = Row("PlayTime", "Play time", panel);
+            reward.ScoreRow = Row("Score", "Score", panel);
+            reward.RecordRow = Row("Record", "Best", panel);
+            reward.NewRecordIndicator = Obj("NewRecordIndicator", panel);
+            Label<Text>("NewRecordText", reward.NewRecordIndicator.transform).text = "New record!";
+            reward.EatText = Add<TextMeshProUGUI>("EatText", panel);
+            reward.KillText = Add<TextMeshProUGUI>("KillText", panel);
+            reward.KilledByText = Add<Text>("KilledByText", panel);
             reward.RespawnButton = Button("OnOK", reward.OnOK, panel);
             reward.DisconnectButton = Button("OnDisconnectButton", reward.OnDisconnectButton, panel);
+            reward.ActiveCountdownText = Add<Text>("ActiveCountdownText", panel);
             reward.Interactibles = new Selectable[] { reward.RespawnButton, reward.DisconnectButton };
+        }
+
+        static GameSummaryRowControl Row(string name, string head, Transform parent)
+        {
+            var row = Add<GameSummaryRowControl>(name + "Row", parent);
+            row.RowImage = row.gameObject.AddComponent<Image>();
+            row.HeadText = Label<TextMeshProUGUI>(name + "Head", row);
+            row.HeadText.text = head;
+            row.ValueText = Label<TextMeshProUGUI>(name + "Value", row);
+            row.EmphasisRowColor = DataManager.C.UISummaryLocalPlayerRow;
+            row.EmphasisTextColor = DataManager.C.UITextLocalPlayer;
+            return row;
         }
     }
 }

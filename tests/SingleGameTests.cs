@@ -233,6 +233,7 @@ public class SingleGameTests
         Assert.All(drops, d => Assert.Equal(5 + (25 + 60 + 105) / 5 / 4, d.Value));
         Assert.True(SceneManager.GetSceneByName("GameSummary").isLoaded);
 
+        Player.RunFor(3f);
         Player.Execute("click OnOK");
         Player.RunFor(3.5f);
         Assert.False(SceneManager.GetSceneByName("GameSummary").isLoaded);

@@ -62,5 +62,8 @@ namespace UnityEngine
                 ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(p.value)) : defaultValue;
 
         public static void SetInt(string key, int value) => Set(key, "int", value.ToString());
+
+        public static int GetInt(string key, int defaultValue)
+            => Prefs.TryGetValue(key, out var p) && p.type == "int" ? int.Parse(p.value) : defaultValue;
     }
 }

@@ -15,7 +15,7 @@ namespace FIX.Zendano
     /// Drives the game-over summary screen: an optional interstitial ad, then closing the panel and
     /// either respawning or leaving.
     /// </summary>
-    public class RewardManager : MonoBehaviour
+    public partial class RewardManager : MonoBehaviour
     {
         public enum RewardType
         {
@@ -120,9 +120,13 @@ namespace FIX.Zendano
 
             GameOverPanel.transform.DOScale(0f, 0.2f).SetEase(Ease.InQuad);
             // The client is stopped only after the screen has faded to black, about 0.8s later.
+            // Without a network manager the game goes straight back to the Main scene.
             BackgroundImage.DOColor(Color.black, 0.4f).SetDelay(0.4f)
                 .OnComplete(() => {
-                    NetworkManagerController.Instance.StopClient();
+                    if (NetworkManagerController.Instance)
+                        NetworkManagerController.Instance.StopClient();
+                    else
+                        SceneManager.LoadSceneAsync("Main");
                 });
 
 
