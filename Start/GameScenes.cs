@@ -13,22 +13,23 @@ using static Start.Prefabs;
 namespace Start
 {
     /// <summary>
-    /// The game's scenes: the world played on one machine (Single), the HUD over it (GameUI), the
-    /// in-game menu (GameMenu) and the summary shown on death (GameSummary).
+    /// The game's scenes: the world played on one machine (Single), the tutorial, the HUD over them
+    /// (GameUI), the in-game menu (GameMenu) and the summary shown on death (GameSummary).
     /// </summary>
     static class GameScenes
     {
         public static void Register()
         {
             SceneManager.Register("Single", World);
+            SceneManager.Register("Tutorial", Tutorial);
             SceneManager.Register("GameUI", GameUI);
             SceneManager.Register("GameMenu", GameMenu);
             SceneManager.Register("GameSummary", GameSummary);
         }
 
-        // The field, its camera and the managers that fill it; objects that others look up in their
-        // Awake come first.
-        static void World()
+        // The field's camera, colours, particles, containers and HUD loader, which the world and the
+        // tutorial share; objects that others look up in their Awake come first.
+        static void Field()
         {
             var camera = Add<Camera>("Main Camera");
             var cameraCtrl = camera.gameObject.AddComponent<CameraCtrl>();
@@ -49,7 +50,12 @@ namespace Start
             Add<BlockContainer>("BlockContainer");
             Add<ItemContainer>("ItemContainer");
             Add<UILoader>("UILoader");
+        }
 
+        // The field and the manager that fills it.
+        static void World()
+        {
+            Field();
             var game = Add<BaseGameManager>("GameManager");
             game.basePlayerPrefab = PlayerPrefab;
             game.aiBotPrefab = AIBotPrefab;
@@ -61,6 +67,31 @@ namespace Start
             game.itemMask = Mask("Item");
             game.preAIBotSpawnCnt = 5;
             game.playerSpawnPosition = Obj("PlayerSpawnPosition").transform;
+        }
+
+        // The tutorial: its player, bot and blocks are the game's, and each stage shows its panel.
+        static void Tutorial()
+        {
+            Field();
+            var canvas = Add<Canvas>("TutorialCanvas").transform;
+            var tutorial = Add<TutorialManager>("TutorialManager");
+            tutorial.tutorialPlayerPrefab = PlayerPrefab;
+            tutorial.tutorialAiBotPrefab = AIBotPrefab;
+            tutorial.arrTutorialBlockPrefab = BlockPrefabs;
+            tutorial.panelTutorialContinue = Obj("PanelTutorialContinue", canvas, false);
+            tutorial.TouchToContinueText = Label<Text>("TouchToContinueText", tutorial.panelTutorialContinue.transform);
+            var texts = new[] {
+                "StartText", "JoystickText", "EatShapeText_0", "EatShapeText_1", "TakeDamageText_0", "TakeDamageText_1",
+                "DrawText_0", "DrawText_1", "LevelUpText_0", "LevelUpText_1", "ShapeInfoText_0", "ShapeInfoText_1",
+                "ShapeInfoText_2", "Boost_0", "Boost_1", "Boost_2", "EMP_0", "EMP_1", "EMP_2", "EMP_3", "ReplayInfoText", "CongratsText",
+            };
+            // One panel a text, in the order of the stages that show them.
+            tutorial.arrPanelTutorial = texts.Select((name, i) =>
+            {
+                var panel = Obj("PanelTutorial" + i, canvas, false);
+                typeof(TutorialManager).GetField(name).SetValue(tutorial, Label<Text>(name, panel.transform));
+                return panel;
+            }).ToArray();
         }
 
         // The HUD: score rows, boost and experience bars, level, skill buttons and the menu button.

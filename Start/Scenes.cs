@@ -30,8 +30,6 @@ namespace Start
             SceneManager.Register("ServiceRegionSelector", RegionSelector);
             SceneManager.Register("Settings", Settings);
             SceneManager.Register("Help", Help);
-            // The tutorial's contents come with the game scenes; until then it loads empty.
-            SceneManager.Register("Tutorial", () => { });
             Prefabs.Register();
             GameScenes.Register();
         }

@@ -15,7 +15,7 @@ public class MenuScreenTests
         var screens = Screens(first);
         Assert.Contains("[EUUserConsent]", screens[0]);
         Assert.Contains("Region detection found no region", first);
-        Assert.Equal("[Tutorial]\n", screens.Last());
+        Assert.StartsWith("[Tutorial]\n", screens.Last());
 
         var (second, _) = run.Run("", "wait 1", "screen", "quit");
         Assert.Contains("[Start]", second);
@@ -78,7 +78,7 @@ public class MenuScreenTests
         Assert.Contains("button OnSendFeedbackButton (not interactable)", screens[0]);
         Assert.Contains("button OnSendFeedbackButton\n", screens[1]);
         Assert.DoesNotContain("[Help]", screens[2]);
-        Assert.Equal("[Tutorial]\n", screens[3]);
+        Assert.StartsWith("[Tutorial]\n", screens[3]);
     }
 
     [Fact]

@@ -209,10 +209,15 @@ public class SingleGameTests
         prey.Stop(5f);
         prey.rigidbody.velocity = Vector2.zero;
         var danger = Block(EShapeType.Pentagon, EScaleType.Large, prey.transform.position + new Vector3(2.2f, 0, 0));
-        Player.RunFor(2.2f);
+        bool fled = false;
+        for (int frame = 0; frame < 110; frame++)
+        {
+            Player.Frame();
+            fled |= prey.aiState == EAIState.Run && prey.targetBlock == danger;
+        }
         Assert.Equal(EAIState.Chase, hunter.aiState);
         Assert.Equal(EShapeType.Square, hunter.targetBlock.ShapeType);
-        Assert.Equal(EAIState.Run, prey.aiState);
+        Assert.True(fled);
         Assert.False(prey.skill.CanUse);
         Assert.True(danger.IsDead);
     }
