@@ -5,6 +5,7 @@ using PathologicalGames;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Start.Build;
@@ -20,7 +21,9 @@ namespace Start
     {
         public static void Register()
         {
-            SceneManager.Register("Single", World);
+            SceneManager.Register("Single", () => World());
+            SceneManager.Register("Game", Game);
+            SceneManager.Register("GameDebug", GameDebug);
             SceneManager.Register("Tutorial", Tutorial);
             SceneManager.Register("GameUI", GameUI);
             SceneManager.Register("GameMenu", GameMenu);
@@ -53,7 +56,7 @@ namespace Start
         }
 
         // The field and the manager that fills it.
-        static void World()
+        static BaseGameManager World()
         {
             Field();
             var game = Add<BaseGameManager>("GameManager");
@@ -67,6 +70,36 @@ namespace Start
             game.itemMask = Mask("Item");
             game.preAIBotSpawnCnt = 5;
             game.playerSpawnPosition = Obj("PlayerSpawnPosition").transform;
+            return game;
+        }
+
+        // The online game: the same world, with the server's networked managers and the place
+        // where a joining player starts.
+        static void Game()
+        {
+            var game = World();
+            var network = Add<NetworkIdentity>("NetworkGameManager").gameObject.AddComponent<NetworkGameManager>();
+            network.baseGameManager = game;
+            game.asyncDataManager = Add<NetworkIdentity>("AsyncDataManager").gameObject.AddComponent<AsyncDataManager>();
+            game.playerSpawnPosition.gameObject.AddComponent<NetworkStartPosition>();
+        }
+
+        // The developer's debug actions, sent with the token to the server.
+        static void GameDebug()
+        {
+            var canvas = Add<Canvas>("GameDebugCanvas").transform;
+            var debug = Add<GameDebugContext>("GameDebugContext");
+            debug.DevToken = Add<InputField>("DevToken", canvas);
+            debug.Status = Add<Text>("Status", canvas);
+            debug.Interactibles = new Selectable[] {
+                debug.DevToken,
+                Button("OnBtnCheckDevToken", debug.OnBtnCheckDevToken, canvas),
+                Button("OnBtnKill", debug.OnBtnKill, canvas),
+                Button("OnBtnHeal", debug.OnBtnHeal, canvas),
+                Button("OnBtnLevelUP", debug.OnBtnLevelUP, canvas),
+                Button("OnBtnMaxLevelUP", debug.OnBtnMaxLevelUP, canvas),
+                Button("OnBtnClose", debug.OnBtnClose, canvas),
+            };
         }
 
         // The tutorial: its player, bot and blocks are the game's, and each stage shows its panel.

@@ -97,9 +97,10 @@ namespace Start
             player.attack = player.attackRangeTrigger.gameObject.AddComponent<BaseAttackCtrl>();
             player.attack.mask = Mask("Block", "PlayerTriangle", "PlayerSquare", "PlayerPentagon");
 
+            // The skill sits on the body, where the network skill finds it; its trigger's messages reach it there.
             var empTrigger = Trigger("EMP", root.transform, 0.5f);
             empTrigger.transform.localScale = Vector3.zero;
-            var emp = empTrigger.gameObject.AddComponent<BaseSkillEMP>();
+            var emp = root.AddComponent<BaseSkillEMP>();
             emp.trigger = empTrigger;
             emp.empParticle = player.empParticle = Add<ParticleSystem>("EmpParticle", root.transform);
             player.skill = emp;

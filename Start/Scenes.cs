@@ -170,6 +170,7 @@ namespace Start
             var network = Add<NetworkManagerController>("NetworkManager");
             network.ConnWatchdog = network.gameObject.AddComponent<ConnectionWatchdog>();
             network.onlineScene = "Game";
+            network.playerPrefab = Prefabs.PlayerPrefab;
 
             var camera = Add<Camera>("Main Camera");
             camera.transform.position = new Vector3(0, 0, -10);

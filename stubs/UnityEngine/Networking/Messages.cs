@@ -75,6 +75,8 @@ namespace UnityEngine.Networking
         public const short Connect = 32;
         public const short Disconnect = 33;
         public const short Error = 34;
+        public const short AddPlayer = 37;
+        public const short Scene = 39;
     }
 
     public delegate void NetworkMessageDelegate(NetworkMessage netMsg);

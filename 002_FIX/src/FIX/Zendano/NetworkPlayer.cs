@@ -463,6 +463,9 @@ namespace FIX.Zendano
         [ClientRpc]
         public void RpcTakeDamage(float damage)
         {
+            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            if (NetworkManagerController.IsServer)
+                return;
             if (networkHP - damage < 0)
                 return;
 
@@ -478,6 +481,9 @@ namespace FIX.Zendano
         [ClientRpc]
         public void RpcHeal(float healAmount)
         {
+            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            if (NetworkManagerController.IsServer)
+                return;
             basePlayer.ScalePunch(Vector3.one * 0.3f, basePlayer.AttackDelay);
             basePlayer.EventHeal(healAmount);
         }
@@ -601,6 +607,9 @@ namespace FIX.Zendano
         [ClientRpc]
         public override void RpcDead()
         {
+            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            if (NetworkManagerController.IsServer)
+                return;
             basePlayer.PrepareDie();
 
             basePlayer.DOChangeScale(0.0f);
@@ -638,6 +647,9 @@ namespace FIX.Zendano
         [TargetRpc]
         public void TargetShowReward(NetworkConnection conn, PlaySummary ps)
         {
+            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            if (NetworkManagerController.IsServer)
+                return;
             basePlayer.ShowReward(ps);
         }
 
