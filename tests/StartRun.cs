@@ -10,14 +10,20 @@ sealed class StartRun
 {
     public readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "zendano-test-" + Guid.NewGuid().ToString("N"));
 
-    public (string output, int exitCode) Run(string args, params string[] script)
+    // Starts the program and leaves it running, its standard input open.
+    public Process Launch(string args)
     {
         var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll") + " " + args) {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
             WorkingDirectory = AppContext.BaseDirectory,
         };
         info.Environment["XDG_CONFIG_HOME"] = ConfigHome;
-        using var p = Process.Start(info);
+        return Process.Start(info);
+    }
+
+    public (string output, int exitCode) Run(string args, params string[] script)
+    {
+        using var p = Launch(args);
         var stderr = p.StandardError.ReadToEndAsync();
         foreach (var line in script) p.StandardInput.WriteLine(line);
         p.StandardInput.Close();
