@@ -90,13 +90,14 @@ sealed class GameServer : IDisposable
     readonly Process process;
     readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
 
-    public GameServer(string options = "")
+    public GameServer(string options = "", StartRun run = null, bool waitForPort = true)
     {
-        process = new StartRun().Launch($"-batchmode --mode=server --port={Port} --spawn=30,30,4,4,2,3 {options}");
+        process = (run ?? new StartRun()).Launch($"-batchmode --mode=server --port={Port} --spawn=30,30,4,4,2,3 {options}");
         process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
         process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
+        if (!waitForPort) return;
         for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(30); Thread.Sleep(200))
             try { using var probe = new TcpClient("127.0.0.1", Port); Thread.Sleep(1500); return; } catch (SocketException) { }
         throw new TimeoutException(Output);
@@ -112,6 +113,7 @@ sealed class GameServer : IDisposable
     }
 
     public string Output { get { lock (output) return output.ToString(); } }
+    public Process Process => process;
 
     public void Dispose()
     {

@@ -9,6 +9,8 @@ using System.IO;
 sealed class StartRun
 {
     public readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "zendano-test-" + Guid.NewGuid().ToString("N"));
+    // The folder of the GameLift stand-in's fleet, which a server and its clients share.
+    public string GameLiftDir = Path.Combine(Path.GetTempPath(), "zendano-gamelift-" + Guid.NewGuid().ToString("N"));
 
     // Starts the program and leaves it running, its standard input open.
     public Process Launch(string args)
@@ -18,6 +20,7 @@ sealed class StartRun
             WorkingDirectory = AppContext.BaseDirectory,
         };
         info.Environment["XDG_CONFIG_HOME"] = ConfigHome;
+        info.Environment["GAMELIFT_STANDIN_DIR"] = GameLiftDir;
         return Process.Start(info);
     }
 
