@@ -181,6 +181,20 @@ public class OnlineTests
     }
 
     [Fact]
+    public void AClientHearsTheGameMusicInTheGameAndTheStartMusicAgainAfterAndTheServerNone()
+    {
+        using var server = new GameServer();
+        var (output, _) = new StartRun().Run("-development --env=development", ToTestStart.Concat(new[] {
+            "type TargetAddr 127.0.0.1", $"type TargetPort {server.Port}", "click OnBtnConnect", "wait 3",
+            "click OnBtnExit", "wait 0.5", "click OnBtnDisconnect", "wait 2", "quit" }).ToArray());
+        var music = output.Split('\n').Where(l => l.StartsWith("Sound: BGM")).Select(l => l.Trim()).ToArray();
+        Assert.Equal("Sound: BGM_StartScene", music.First());
+        Assert.StartsWith("Sound: BGM_GameScene", music[1]);
+        Assert.Equal("Sound: BGM_StartScene", music.Last());
+        Assert.DoesNotContain("Sound:", server.Output);
+    }
+
+    [Fact]
     public void ConnectingWhereNothingListensShowsTheErrorAndKeepsTheMenu()
     {
         var (output, _) = new StartRun().Run("-development --env=development", ToTestStart.Concat(new[] {

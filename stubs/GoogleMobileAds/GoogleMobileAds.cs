@@ -1,6 +1,7 @@
 // Stand-in for the Google Mobile Ads service (an ad service, not rebuilt): loads succeed with a blank ad a frame later; showing one prints it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
@@ -46,11 +47,20 @@ namespace GoogleMobileAds.Api
     {
         readonly string unit;
         readonly AdPosition position;
+        string extras = "";
         bool loaded, destroyed;
         public BannerView(string adUnitId, AdSize adSize, AdPosition position) { unit = adUnitId; this.position = position; }
-        public void LoadAd(AdRequest request) => NextFrame.Run(() => { if (!destroyed) { loaded = true; Show(); } });
-        public void Show() { if (loaded && !destroyed) Player.Output.WriteLine("Ads: banner " + unit + " at " + position); }
-        public void Destroy() => destroyed = true;
+        public void LoadAd(AdRequest request)
+        {
+            extras = string.Join(", ", request.Extras.Select(kv => kv.Key + "=" + kv.Value));
+            NextFrame.Run(() => { if (!destroyed) { loaded = true; Show(); } });
+        }
+        public void Show() { if (loaded && !destroyed) Player.Output.WriteLine("Ads: banner " + unit + " at " + position + " (" + extras + ")"); }
+        public void Destroy()
+        {
+            if (loaded && !destroyed) Player.Output.WriteLine("Ads: banner " + unit + " removed");
+            destroyed = true;
+        }
     }
 
     public class InterstitialAd

@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers, materials, cameras, particles, animation and audio: they hold their state and draw or play nothing.
+// Stand-in for Unity's renderers, materials, cameras, particles, animation and audio: they hold their state and draw nothing; audio sources print the clips they start.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -61,18 +61,30 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { yield break; }
     }
 
-    public class AudioClip : Object { }
+    // A blank clip: it plays for its length and makes no sound.
+    public class AudioClip : Object { public float length { get; set; } = 1f; }
 
+    // Plays nothing; each clip it starts is printed, and a clip that does not loop ends after its length.
     public class AudioSource : Behaviour
     {
+        bool playing;
+        float endsAt;
         public AudioClip clip { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool loop { get; set; }
         public float pitch { get; set; } = 1f;
         public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
+        public bool isPlaying => playing && (loop || Time.unscaledTime < endsAt);
+
+        public void Play()
+        {
+            playing = clip != null;
+            if (!playing) return;
+            endsAt = Time.unscaledTime + clip.length / Mathf.Max(pitch, 0.01f);
+            Player.Output.WriteLine("Sound: " + clip.name);
+        }
+
+        public void Stop() => playing = false;
     }
 
     public class PropertyAttribute : System.Attribute { }

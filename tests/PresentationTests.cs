@@ -1,0 +1,121 @@
+using System.Linq;
+using FIX.Zendano;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Sound, ads and haptics as the game asks for them, in this process through the start's scenes:
+/// the stand-ins print each clip started, each ad shown or removed, each haptic.
+/// </summary>
+[Collection("engine")]
+public class PresentationTests
+{
+    static System.IO.StringWriter output;
+
+    static BasePlayer StartSingle(params string[] args)
+    {
+        output = InProcessTests.Boot(new[] { "--env=development", "--spawn=0,0,0,0,0,0" }.Concat(args).ToArray());
+        Player.Simulated = true;
+        Player.Execute("click OnBtnSingle");
+        Player.RunFor(1.5f);
+        var player = DataManager.localPlayer;
+        player.SetPosition(new Vector3(300, 300, 0));
+        player.ShapeType = EShapeType.Triangle;
+        Player.RunFor(0.5f);
+        return player;
+    }
+
+    [Fact]
+    public void TheGameAsksForItsEffectsAndTheBoostLoop()
+    {
+        var player = StartSingle();
+        Assert.Contains("Sound: BGM_StartScene", output.ToString());
+        player.experience.AddExp(5);
+        player.TakeDamage(null, 20);
+        player.Heal(0.1f, 1f);
+        player.experience.AddExp(100);
+        Player.Execute("hold LeftShift");
+        Player.RunFor(0.5f);
+        Player.Execute("key Space");
+        Player.RunFor(0.5f);
+        player.Stop(0.5f);
+        player.TakeDamage(null, 1000);
+        Player.RunFor(0.5f);
+        var sounds = output.ToString();
+        foreach (var clip in new[] { "SFX_Eat", "SFX_TakeDamage", "SFX_Heal", "SFX_LevelUp", "SFX_Boost", "SFX_EMP", "SFX_Stop", "SFX_Dead" })
+            Assert.Contains("Sound: " + clip, sounds);
+    }
+
+    [Fact]
+    public void AVolumeOfZeroIsTheMixersFloorAndOneIsFull()
+    {
+        StartSingle();
+        var sound = SoundManager.Instance;
+        float db;
+        sound.MasterVolume = 0f;
+        sound.MainMixer.GetFloat(SoundManager.MixerKey.MasterVolume, out db);
+        Assert.Equal(-80f, db);
+        sound.SFXVolume = 1f;
+        sound.MainMixer.GetFloat(SoundManager.MixerKey.SFXVolume, out db);
+        Assert.Equal(0f, db);
+        sound.BGMVolume = 3f;
+        Assert.Equal(1f, sound.BGMVolume);
+    }
+
+    [Fact]
+    public void OnAPhoneTheStartMenuPlacesItsBannerWithTheConsentAndASceneChangeRemovesIt()
+    {
+        StartSingle("-platform", "Android");
+        var text = output.ToString();
+        Assert.Equal(AdManager.State.ENABLED, AdManager.Singleton.AdState);
+        Assert.Contains("Ads: initialized " + ProgramConfig.GoogleMobileAds.Android.AppID, text);
+        Assert.Contains("at Bottom (max_ad_content_rating=G, npa=0)", text);
+        Assert.Contains("removed", text.Substring(text.IndexOf("at Bottom")));
+    }
+
+    [Fact]
+    public void AdsFollowTheCommandLineOverTheScenesSettingAndOnlyPhonesShowThem()
+    {
+        StartSingle("-platform", "Android", "--ads=false");
+        Assert.Equal(AdManager.State.DISABLED_BY_PARAM, AdManager.Singleton.AdState);
+        Assert.DoesNotContain("Ads:", output.ToString());
+        AdManager.Singleton = null;
+
+        StartSingle("--test-ads=false");
+        Assert.Equal(AdManager.State.NOT_SUPPORTED, AdManager.Singleton.AdState);
+        Assert.False(AdManager.Singleton.TestAds);
+        Assert.DoesNotContain("Ads:", output.ToString());
+        AdManager.Singleton = null;
+    }
+
+    [Fact]
+    public void OnAPhoneOnlyTheLocalPlayerVibratesAndOnlyWithVibrationOn()
+    {
+        var player = StartSingle("-platform", "Android");
+        var bot = Object.Instantiate(Start.Prefabs.AIBotPrefab, new Vector3(305, 300, 0), Quaternion.identity).GetComponent<BaseAIBot>();
+        Player.RunFor(2.5f);
+        bot.TakeDamage(null, 10);
+        bot.experience.AddExp(100);
+        Assert.DoesNotContain("Haptic:", output.ToString());
+
+        player.TakeDamage(null, 10);
+        player.experience.AddExp(100);
+        player.TakeDamage(null, 1000);
+        var text = output.ToString();
+        Assert.Contains("Haptic: MediumImpact", text);
+        Assert.Contains("Haptic: Success", text);
+        Assert.Contains("Haptic: Failure", text);
+
+        AppSettings.Vibration = false;
+        try
+        {
+            output.GetStringBuilder().Clear();
+            Player.RunFor(3.5f);
+            Player.Execute("click OnOK");
+            Player.RunFor(3.5f);
+            player.TakeDamage(null, 10);
+            Assert.DoesNotContain("Haptic:", output.ToString());
+        }
+        finally { AppSettings.Vibration = true; }
+    }
+}
