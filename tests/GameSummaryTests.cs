@@ -10,23 +10,9 @@ using Xunit;
 [Collection("engine")]
 public class GameSummaryTests
 {
-    static System.IO.StringWriter output;
+    static BasePlayer StartSingle(params string[] args) => InGame.Single(new[] { "--spawn=0,0,0,0,0,0" }.Concat(args).ToArray());
 
-    static BasePlayer StartSingle(params string[] args)
-    {
-        output = InProcessTests.Boot(new[] { "--env=development", "--spawn=0,0,0,0,0,0" }.Concat(args).ToArray());
-        Player.Simulated = true;
-        Player.Execute("click OnBtnSingle");
-        Player.RunFor(1.5f);
-        return DataManager.localPlayer;
-    }
-
-    static string Screen()
-    {
-        output.GetStringBuilder().Clear();
-        Player.Execute("screen");
-        return output.ToString().Replace("\r", "");
-    }
+    static string Screen() => InGame.Screen();
 
     // What a client's player does with the summary the server sends it on death.
     static void Die(BasePlayer player, int score)
@@ -103,14 +89,14 @@ public class GameSummaryTests
         var player = StartSingle("-platform", "Android");
         player.TakeDamage(null, 1000);
         Player.RunFor(0.2f);
-        var text = output.ToString();
+        var text = InGame.Output.ToString();
         Assert.Contains("at Top", text);
         Assert.Contains("at Bottom", text);
         Assert.Contains("text ActiveCountdownText: 5\n", Screen());
         Player.RunFor(5f);
         Player.Execute("click OnOK");
         Player.RunFor(3.5f);
-        Assert.Contains("Ads: interstitial", output.ToString());
+        Assert.Contains("Ads: interstitial", InGame.Output.ToString());
         Assert.Equal(EPlayerState.Idle, player.PlayerState);
     }
 }

@@ -10,15 +10,9 @@ using Xunit;
 [Collection("engine")]
 public class PresentationTests
 {
-    static System.IO.StringWriter output;
-
     static BasePlayer StartSingle(params string[] args)
     {
-        output = InProcessTests.Boot(new[] { "--env=development", "--spawn=0,0,0,0,0,0" }.Concat(args).ToArray());
-        Player.Simulated = true;
-        Player.Execute("click OnBtnSingle");
-        Player.RunFor(1.5f);
-        var player = DataManager.localPlayer;
+        var player = InGame.Single(new[] { "--spawn=0,0,0,0,0,0" }.Concat(args).ToArray());
         player.SetPosition(new Vector3(300, 300, 0));
         player.ShapeType = EShapeType.Triangle;
         Player.RunFor(0.5f);
@@ -29,7 +23,7 @@ public class PresentationTests
     public void TheGameAsksForItsEffectsAndTheBoostLoop()
     {
         var player = StartSingle();
-        Assert.Contains("Sound: BGM_StartScene", output.ToString());
+        Assert.Contains("Sound: BGM_StartScene", InGame.Output.ToString());
         player.experience.AddExp(5);
         player.TakeDamage(null, 20);
         player.Heal(0.1f, 1f);
@@ -41,7 +35,7 @@ public class PresentationTests
         player.Stop(0.5f);
         player.TakeDamage(null, 1000);
         Player.RunFor(0.5f);
-        var sounds = output.ToString();
+        var sounds = InGame.Output.ToString();
         foreach (var clip in new[] { "SFX_Eat", "SFX_TakeDamage", "SFX_Heal", "SFX_LevelUp", "SFX_Boost", "SFX_EMP", "SFX_Stop", "SFX_Dead" })
             Assert.Contains("Sound: " + clip, sounds);
     }
@@ -66,7 +60,7 @@ public class PresentationTests
     public void OnAPhoneTheStartMenuPlacesItsBannerWithTheConsentAndASceneChangeRemovesIt()
     {
         StartSingle("-platform", "Android");
-        var text = output.ToString();
+        var text = InGame.Output.ToString();
         Assert.Equal(AdManager.State.ENABLED, AdManager.Singleton.AdState);
         Assert.Contains("Ads: initialized " + ProgramConfig.GoogleMobileAds.Android.AppID, text);
         Assert.Contains("at Bottom (max_ad_content_rating=G, npa=0)", text);
@@ -78,13 +72,13 @@ public class PresentationTests
     {
         StartSingle("-platform", "Android", "--ads=false");
         Assert.Equal(AdManager.State.DISABLED_BY_PARAM, AdManager.Singleton.AdState);
-        Assert.DoesNotContain("Ads:", output.ToString());
+        Assert.DoesNotContain("Ads:", InGame.Output.ToString());
         AdManager.Singleton = null;
 
         StartSingle("--test-ads=false");
         Assert.Equal(AdManager.State.NOT_SUPPORTED, AdManager.Singleton.AdState);
         Assert.False(AdManager.Singleton.TestAds);
-        Assert.DoesNotContain("Ads:", output.ToString());
+        Assert.DoesNotContain("Ads:", InGame.Output.ToString());
         AdManager.Singleton = null;
     }
 
@@ -96,12 +90,12 @@ public class PresentationTests
         Player.RunFor(2.5f);
         bot.TakeDamage(null, 10);
         bot.experience.AddExp(100);
-        Assert.DoesNotContain("Haptic:", output.ToString());
+        Assert.DoesNotContain("Haptic:", InGame.Output.ToString());
 
         player.TakeDamage(null, 10);
         player.experience.AddExp(100);
         player.TakeDamage(null, 1000);
-        var text = output.ToString();
+        var text = InGame.Output.ToString();
         Assert.Contains("Haptic: MediumImpact", text);
         Assert.Contains("Haptic: Success", text);
         Assert.Contains("Haptic: Failure", text);
@@ -109,12 +103,12 @@ public class PresentationTests
         AppSettings.Vibration = false;
         try
         {
-            output.GetStringBuilder().Clear();
+            InGame.Output.GetStringBuilder().Clear();
             Player.RunFor(3.5f);
             Player.Execute("click OnOK");
             Player.RunFor(3.5f);
             player.TakeDamage(null, 10);
-            Assert.DoesNotContain("Haptic:", output.ToString());
+            Assert.DoesNotContain("Haptic:", InGame.Output.ToString());
         }
         finally { AppSettings.Vibration = true; }
     }

@@ -17,23 +17,14 @@ public class SingleGameTests
 
     static BasePlayer StartSingle(string spawn = "--spawn=40,40,6,6,2,4")
     {
-        InProcessTests.Boot("--env=development", spawn);
-        Player.Simulated = true;
+        InGame.Boot(spawn);
         Random.rng = new System.Random(7);
         PlayerPrefs.SetString("FIX.Chanzio.PlayerName", "Alice");
-        Player.Execute("click OnBtnSingle");
-        Player.RunFor(1.5f);
+        InGame.Click("OnBtnSingle");
         return DataManager.localPlayer;
     }
 
-    static string Screen()
-    {
-        var output = new System.IO.StringWriter();
-        Player.Output = output;
-        Player.Execute("screen");
-        Player.Output = System.Console.Out;
-        return output.ToString();
-    }
+    static string Screen() => InGame.Screen();
 
     // The local player moved out of the field, with the given shape, and left in peace.
     static BasePlayer Alone(BasePlayer player, EShapeType shape)
@@ -282,14 +273,7 @@ public class SingleGameTests
 [Collection("engine")]
 public class ShapeRuleTests
 {
-    static BasePlayer EmptyWorld()
-    {
-        InProcessTests.Boot("--env=development", "--spawn=0,0,0,0,0,0");
-        Player.Simulated = true;
-        Player.Execute("click OnBtnSingle");
-        Player.RunFor(1.5f);
-        return DataManager.localPlayer;
-    }
+    static BasePlayer EmptyWorld() => InGame.Single("--spawn=0,0,0,0,0,0");
 
     [Fact]
     public void ShapesBeatEachOtherInACycleAndNoneMatchesNothing()

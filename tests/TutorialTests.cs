@@ -9,23 +9,14 @@ using Xunit;
 [Collection("engine")]
 public class TutorialTests
 {
-    static System.IO.StringWriter output;
-
     static TutorialManager StartTutorial()
     {
-        output = InProcessTests.Boot("--env=development");
-        Player.Simulated = true;
-        Player.Execute("click OnBtnTutorial");
-        Player.RunFor(3f);
+        InGame.Boot();
+        InGame.Click("OnBtnTutorial", 3f);
         return TutorialManager.Instance;
     }
 
-    static string Screen()
-    {
-        output.GetStringBuilder().Clear();
-        Player.Execute("screen");
-        return output.ToString().Replace("\r", "");
-    }
+    static string Screen() => InGame.Screen();
 
     static void Do(string command, float seconds)
     {
