@@ -463,7 +463,7 @@ namespace FIX.Zendano
         [ClientRpc]
         public void RpcTakeDamage(float damage)
         {
-            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            // A dedicated server only sends this RPC; its body runs on the clients.
             if (NetworkManagerController.IsServer)
                 return;
             if (networkHP - damage < 0)
@@ -481,7 +481,7 @@ namespace FIX.Zendano
         [ClientRpc]
         public void RpcHeal(float healAmount)
         {
-            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            // A dedicated server only sends this RPC; its body runs on the clients.
             if (NetworkManagerController.IsServer)
                 return;
             basePlayer.ScalePunch(Vector3.one * 0.3f, basePlayer.AttackDelay);
@@ -561,6 +561,9 @@ namespace FIX.Zendano
         [ClientRpc]
         public void RpcStop(float duration)
         {
+            // A dedicated server only sends this RPC; its body runs on the clients.
+            if (NetworkManagerController.IsServer)
+                return;
             if (observerStop != null)
             {
                 observerStop.Dispose();
@@ -607,7 +610,7 @@ namespace FIX.Zendano
         [ClientRpc]
         public override void RpcDead()
         {
-            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            // A dedicated server only sends this RPC; its body runs on the clients.
             if (NetworkManagerController.IsServer)
                 return;
             basePlayer.PrepareDie();
@@ -647,7 +650,7 @@ namespace FIX.Zendano
         [TargetRpc]
         public void TargetShowReward(NetworkConnection conn, PlaySummary ps)
         {
-            // A dedicated server only sends a ClientRpc; its body runs on the clients.
+            // A dedicated server only sends this RPC; its body runs on the clients.
             if (NetworkManagerController.IsServer)
                 return;
             basePlayer.ShowReward(ps);
