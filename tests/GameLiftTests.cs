@@ -10,7 +10,7 @@ using Xunit;
 /// Matchmaking through the GameLift stand-in: GameLift servers and clients run as the program runs
 /// them, sharing one fleet folder; the test reads the fleet as the service would.
 /// </summary>
-[Collection("gamelift")]
+[Collection("servers")]
 public class GameLiftTests
 {
     static SessionStore.Data Fleet(StartRun run)

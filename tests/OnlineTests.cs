@@ -122,6 +122,11 @@ sealed class GameServer : IDisposable
     }
 }
 
+// The tests that run servers take turns, so their timings do not fight over the machine.
+[CollectionDefinition("servers", DisableParallelization = true)]
+public class ServersCollection { }
+
+[Collection("servers")]
 public class OnlineTests
 {
     static readonly string[] ToTestStart = { "wait 1", "click OnSceneSwitchButton", "click OnSceneSwitchButton",
