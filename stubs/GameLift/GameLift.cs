@@ -270,13 +270,14 @@ namespace Aws.GameLift.Server
 
         public static GenericOutcome ProcessReady(ProcessParameters processParameters)
         {
+            var logPaths = processParameters.LogParameters?.LogPaths ?? new List<string>();
             SessionStore.Update(data =>
             {
                 data.Processes.RemoveAll(p => p.Id == Me);
-                data.Processes.Add(new SessionStore.ProcessEntry { Id = Me, Port = processParameters.Port, LogPaths = processParameters.LogParameters?.LogPaths ?? new List<string>() });
+                data.Processes.Add(new SessionStore.ProcessEntry { Id = Me, Port = processParameters.Port, LogPaths = logPaths });
                 return 0;
             });
-            UnityEngine.Debug.Log($"GameLift: process {Me} ready on port {processParameters.Port}, logs [{string.Join(", ", processParameters.LogParameters?.LogPaths ?? new List<string>())}]");
+            UnityEngine.Debug.Log($"GameLift: process {Me} ready on port {processParameters.Port}, logs [{string.Join(", ", logPaths)}]");
             running = true;
             new Thread(() =>
             {

@@ -112,7 +112,7 @@ namespace UnityEngine
                     var ra = bodies[i]; var rb = bodies[j];
                     if ((ra == null && rb == null) || (ra != null && ra == rb) || !a.enabled || !b.enabled) continue;
                     var d = b.Center - a.Center;
-                    float reach = a.Radius + b.Radius;
+                    float reach = radii[i] + radii[j];
                     if (d.sqrMagnitude >= reach * reach) continue;
                     now.Add((a, b));
                     bool fresh = !touching.Contains((a, b));
