@@ -40,7 +40,7 @@ public class EngineTests
         Assert.True(go == null);
         Assert.False(probe);
         Assert.False(ReferenceEquals(probe, null));
-        Assert.Equal(new[] { "Awake", "Start", "OnDestroy" }, probe.Log);
+        Assert.Equal(new[] { "Awake", "OnDestroy" }, probe.Log);
     }
 
     [Fact]

@@ -263,6 +263,7 @@ public class SingleGameTests
         Player.RunFor(0.2f);
         Player.Execute("click OnBtnDisconnect");
         Player.RunFor(1.5f);
+        Assert.DoesNotContain("Exception", InGame.Output.ToString());
         screen = Screen();
         Assert.Contains("[Start]", screen);
         Assert.DoesNotContain("[Single]", screen);

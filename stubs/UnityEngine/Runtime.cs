@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly HashSet<Component> awoken = new HashSet<Component>();
         static readonly HashSet<MonoBehaviour> enabledCalled = new HashSet<MonoBehaviour>();
         static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
-        static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+        static readonly List<(Object obj, float at, float delay)> destroyQueue = new List<(Object, float, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         internal static int deferDepth;
         internal static Scene? loadingScene;
@@ -132,7 +132,16 @@ namespace UnityEngine
         internal static void RunStarts()
         {
             foreach (var mb in Live())
-                if (awoken.Contains(mb) && started.Add(mb) && mb.isActiveAndEnabled) Send(mb, "Start");
+                if (awoken.Contains(mb) && !DestroyedUndelayed(mb) && started.Add(mb) && mb.isActiveAndEnabled) Send(mb, "Start");
+        }
+
+        // Unity gives no Start to a behaviour destroyed without a delay (itself, its object or an ancestor) before its first frame.
+        static bool DestroyedUndelayed(MonoBehaviour mb)
+        {
+            for (var t = mb.transform; t != null; t = t.parent)
+                if (destroyQueue.Any(d => d.delay <= 0 && (ReferenceEquals(d.obj, t.gameObject) || ReferenceEquals(d.obj, t))))
+                    return true;
+            return destroyQueue.Any(d => d.delay <= 0 && ReferenceEquals(d.obj, mb));
         }
 
         internal static void Broadcast(string message)
@@ -154,14 +163,14 @@ namespace UnityEngine
         internal static void Destroy(Object obj, float delay)
         {
             if (!Object.Alive(obj)) return;
-            destroyQueue.Add((obj, Time.time + delay));
+            destroyQueue.Add((obj, Time.time + delay, delay));
         }
 
         internal static void ProcessDestroyQueue()
         {
             var due = destroyQueue.Where(d => d.at <= Time.time).ToList();
             destroyQueue.RemoveAll(d => d.at <= Time.time);
-            foreach (var (obj, _) in due) DestroyNow(obj);
+            foreach (var (obj, _, _) in due) DestroyNow(obj);
         }
 
         internal static void DestroyNow(Object obj)
