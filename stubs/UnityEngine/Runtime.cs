@@ -132,7 +132,7 @@ namespace UnityEngine
         internal static void RunStarts()
         {
             foreach (var mb in Live())
-                if (awoken.Contains(mb) && !DestroyedUndelayed(mb) && started.Add(mb) && mb.isActiveAndEnabled) Send(mb, "Start");
+                if (awoken.Contains(mb) && !started.Contains(mb) && !DestroyedUndelayed(mb) && started.Add(mb) && mb.isActiveAndEnabled) Send(mb, "Start");
         }
 
         // Unity gives no Start to a behaviour destroyed without a delay (itself, its object or an ancestor) before its first frame.
