@@ -141,6 +141,8 @@ public class OnlineTests
             Assert.True(client.Handshake().Accepted);
             client.AddPlayer();
             var board = client.Expect<NetMsg.ScoreboardMessage>(NetMsg.ScoreboardData);
+            // A board sent between the handshake and the added player does not count that player yet.
+            if (board.YourPlace == -1) board = client.Expect<NetMsg.ScoreboardMessage>(NetMsg.ScoreboardData);
             // Three bots fill the world's total of three before the player joins.
             Assert.Equal(4u, board.OnlinePlayers);
             Assert.InRange(board.YourPlace, 1, 4);
