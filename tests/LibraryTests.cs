@@ -78,6 +78,9 @@ public class LibraryTests
         lerp.Slider = slider;
         lerp.Duration = 1;
         go.SetActive(true);
+        // Nothing to cancel before the first animation.
+        lerp.CancelInterpolation();
+        Assert.Equal(0, slider.value);
         lerp.SetTargetValue(80);
         Assert.True(lerp.Animating);
         Player.RunFor(0.5f);
@@ -87,6 +90,18 @@ public class LibraryTests
         Assert.False(lerp.Animating);
         lerp.SetTargetValue(10, false);
         Assert.Equal(10, slider.value);
+
+        // Cancelling or setting without animation ends a running animation and tells its end.
+        int ends = 0;
+        lerp.OnAnimationEnd += () => ends++;
+        lerp.SetTargetValue(60);
+        Player.RunFor(0.2f);
+        lerp.CancelInterpolation();
+        Assert.Equal((60f, false, 1), (slider.value, lerp.Animating, ends));
+        lerp.SetTargetValue(30);
+        Player.RunFor(0.2f);
+        lerp.SetTargetValue(20, false);
+        Assert.Equal((20f, false, 2), (slider.value, lerp.Animating, ends));
     }
 
     public class Runner : MonoBehaviour { }

@@ -12,7 +12,7 @@ public static class LongOptParser
     /// Matches "--name" or "--name=value"; the value may be empty or contain further '='
     /// characters.
     /// </summary>
-    public static readonly Regex __RE_PAIR__ = new Regex(@"--([a-zA-Z0-9\-_\.]+)(?:=(.*))?", RegexOptions.Compiled | RegexOptions.ECMAScript);
+    public static readonly Regex __RE_PAIR__ = new Regex(@"^--([a-zA-Z0-9\-_\.]+)(?:=(.*))?", RegexOptions.Compiled | RegexOptions.ECMAScript);
 
     public static IDictionary<string, string> ParseLongOpts(string[] args) {
         var dict = new Dictionary<string, string>();

@@ -76,9 +76,12 @@ namespace FIX
 
 
         public void CancelInterpolation() {
-            // Jumps to the end value, but OnAnimationEnd is not raised, so Animating stays true.
+            // Jumps a running animation to its end value and raises OnAnimationEnd; with none
+            // running there is nothing to cancel.
+            if (double.IsNaN(__tn.Start)) { return; }
             __setValue(TargetValue);
             __tn.Start = double.NaN;
+            OnAnimationEnd();
         }
         public void SetTargetValue(double v, bool animate=true) {
             // Without a resolved property there is nothing to animate, so the value is set
@@ -89,8 +92,11 @@ namespace FIX
                 OnAnimationStart();
             }
             else {
+                // A running animation ends here, so its end subscribers are told.
+                bool wasAnimating = !double.IsNaN(__tn.Start);
                 __setValue(v);
                 __tn.Start = double.NaN;
+                if (wasAnimating) { OnAnimationEnd(); }
             }
         }
 
