@@ -98,9 +98,17 @@ public class SnartTests
     public void InvokeAnyThatTimesOutThrows()
     {
         var svc = Executors.ThreadPoolExecutorService;
-        var x = Record.Exception(() => { svc.InvokeAny(new Action[] { () => Thread.Sleep(1000) }, TimeSpan.FromMilliseconds(10)); });
-        Assert.IsType<ArgumentOutOfRangeException>(x);
+        Assert.IsType<TimeoutException>(Record.Exception(() => { svc.InvokeAny(new Action[] { () => Thread.Sleep(1000) }, TimeSpan.FromMilliseconds(10)); }));
+        Assert.IsType<TimeoutException>(Record.Exception(() => { svc.InvokeAny(new Func<int>[] { () => { Thread.Sleep(1000); return 1; } }, TimeSpan.FromMilliseconds(10)); }));
         Assert.Throws<NotSupportedException>(() => svc.Shutdown());
+    }
+
+    [Fact]
+    public void SwapExchangesTheCallersVariables()
+    {
+        string a = "a", b = "b";
+        SnartAlgo.Swap(ref a, ref b);
+        Assert.Equal(("b", "a"), (a, b));
     }
 
     [Fact]

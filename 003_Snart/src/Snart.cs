@@ -30,7 +30,7 @@ namespace Snart
 	{
 		
 		// swap a and b (trivial, but I don't have a good place to put this routine)
-		public static void Swap<T>(T a, T b)
+		public static void Swap<T>(ref T a, ref T b)
 		{
 			T c = a;
 			a = b;

@@ -195,10 +195,10 @@ namespace Snart.Threading
 				ts.Add(Task.Run(f));
 			}
 
-			// WaitAny returns -1 on timeout, and indexing with it throws
-			// ArgumentOutOfRangeException. An empty sequence makes WaitAny throw
-			// ArgumentException.
+			// WaitAny returns -1 on timeout, which is signalled with TimeoutException. An empty
+			// sequence makes WaitAny throw ArgumentException.
 			var completed = Task.WaitAny(ts.ToArray(), ThreadingUtils.DefaultWait(timeout));
+			if (completed < 0) throw new TimeoutException();
 			
 			return ts[completed];
 		}
@@ -217,6 +217,7 @@ namespace Snart.Threading
 			
 			// The timeout and empty-input behaviour matches the non-generic InvokeAny.
 			var completed = Task.WaitAny(all, ThreadingUtils.DefaultWait(timeout));
+			if (completed < 0) throw new TimeoutException();
 			
 			return ts[completed];
 		}
