@@ -95,6 +95,27 @@ public class GameLiftTests
     }
 
     [Fact]
+    public void AnAutoConnectingClientEndsWithCodeOneWhenTheServiceRefusesOrItsServerDoesNotAnswer()
+    {
+        var fleet = new StartRun();
+        var (_, refused) = Client(fleet).Run("-batchmode --auto-connect --gamelift", "wait 5", "quit");
+        Assert.Equal(1, refused);
+
+        // A session with room whose server does not listen.
+        int port = GameServer.FreePort(), self = Environment.ProcessId;
+        Fleet(fleet);
+        SessionStore.Update(data =>
+        {
+            data.Processes.Add(new SessionStore.ProcessEntry { Id = self, Port = port, SessionId = "gsess-silent" });
+            data.Sessions.Add(new SessionStore.SessionEntry { Id = "gsess-silent", Status = "ACTIVE", Max = 1, Port = port, ProcessId = self });
+            return data;
+        });
+        var (_, unanswered) = Client(fleet).Run("-batchmode --auto-connect --gamelift", "wait 5", "quit");
+        Assert.Equal(1, unanswered);
+        Assert.Single(Fleet(fleet).Sessions.Single().Players);
+    }
+
+    [Fact]
     public void ASecondConnectSkipsTheLastSessionAndTheServiceCanEndAServer()
     {
         var fleet = new StartRun();

@@ -38,6 +38,10 @@ public class InProcessTests
         SoundManager.Instance.MainMixer.GetFloat(SoundManager.MixerKey.MasterVolume, out var db);
         Assert.Equal(-20f, db, 3);
         Assert.Equal(0.1f, SoundManager.Instance.MasterVolume, 3);
+        // OK saves the settings though no region was chosen yet.
+        Player.Execute("click OnOK");
+        Player.RunFor(0.2f);
+        Assert.StartsWith("0.1", PlayerPrefs.GetString("FIX.Zendano.Settings.MasterVolume", null));
     }
 
     [Fact]

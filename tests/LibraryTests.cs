@@ -107,6 +107,20 @@ public class LibraryTests
     public class Runner : MonoBehaviour { }
 
     [Fact]
+    public void HoldingEscapeFiresTheEscapeHandlerOnce()
+    {
+        Fresh();
+        var esc = new GameObject("esc").AddComponent<FIX.Zendano.ESCBehaviour>();
+        esc.OnlyOnActiveScene = false;
+        esc.OnESCKey = new UnityEngine.Events.UnityEvent();
+        int fired = 0;
+        esc.OnESCKey.AddListener(() => fired++);
+        Player.Execute("hold Escape");
+        Player.RunFor(0.3f);
+        Assert.Equal(1, fired);
+    }
+
+    [Fact]
     public void UtilsRunLaterAndAddOrUnloadAnAdditiveSceneOnce()
     {
         Fresh();

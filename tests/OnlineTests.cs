@@ -182,6 +182,7 @@ public class OnlineTests
         Assert.Matches(@"text PingText: Ping:\s+\d+ms", screens[0]);
         Assert.Matches(@"text TextScore0: \d+", screens[0]);
         Assert.Contains("text ErrorMessage: \n", screens[1]);
+        Assert.DoesNotContain("Exception", output);
         Thread.Sleep(500);
         Assert.Contains("Successful handshake", server.Output);
         Assert.Contains("Disconnected id 1", server.Output);

@@ -41,6 +41,23 @@ public class PresentationTests
     }
 
     [Fact]
+    public void OverlappingFlashesEndOnTheColourBeforeThem()
+    {
+        var renderer = StartSingle().arrTwinkleRenderer[0];
+        renderer.sharedMaterial.SetColor("_Color", Color.white);
+        var image = new GameObject("Flash").AddComponent<UnityEngine.UI.Image>();
+        image.color = Color.white;
+        renderer.TwinkleMaterialColor(Color.black, 0.1f);
+        ChanzioUtils.TwinkleUIColor(image, Color.black, 0.1f);
+        Player.RunFor(0.05f);
+        renderer.TwinkleMaterialColor(Color.yellow, 0.2f);
+        ChanzioUtils.TwinkleUIColor(image, Color.yellow, 0.2f);
+        Player.RunFor(0.4f);
+        Assert.Equal(Color.white, renderer.sharedMaterial.GetColor("_Color"));
+        Assert.Equal(Color.white, image.color);
+    }
+
+    [Fact]
     public void AVolumeOfZeroIsTheMixersFloorAndOneIsFull()
     {
         StartSingle();

@@ -60,6 +60,9 @@ public class SingleGameTests
         Assert.Equal(2, Object.FindObjectsOfType<BaseItem>().Select(i => i.itemType).Distinct().Count());
         // The bots fill the players up to their total, the player counted.
         Assert.Equal(3, Object.FindObjectsOfType<BaseAIBot>().Length);
+        // Each shape's flash material is a player's own.
+        var flashes = Object.FindObjectsOfType<BasePlayer>().SelectMany(p => p.arrTwinkleRenderer).Select(r => r.sharedMaterial).ToList();
+        Assert.Equal(12, flashes.Distinct().Count());
 
         foreach (var block in blocks.Take(10)) block.Dead(null);
         Player.RunFor(2f);
@@ -214,6 +217,29 @@ public class SingleGameTests
     }
 
     [Fact]
+    public void BotsFleeAStrongerPlayerFromAfarAndGoForAnItemAlone()
+    {
+        var player = Alone(StartSingle("--spawn=0,0,0,0,0,0"), EShapeType.Pentagon);
+        var shy = Put<BaseAIBot>(AIBotPrefab, new Vector3(-50, 50, 0));
+        Player.RunFor(2.5f);
+        // Farther off than the 3 units from which a block is fled.
+        player.SetPosition(shy.transform.position + new Vector3(6, 0, 0));
+        shy.ShapeType = EShapeType.Triangle;
+        shy.Stop(5f);
+        shy.rigidbody.velocity = Vector2.zero;
+        var forager = Put<BaseAIBot>(AIBotPrefab, new Vector3(-50, -50, 0));
+        var item = Put<BaseItem>(HealthPackPrefab, new Vector3(-43, -50, 0));
+        bool fled = false;
+        for (int frame = 0; frame < 110; frame++)
+        {
+            Player.Frame();
+            fled |= shy.aiState == EAIState.Run && shy.targetBlock == player;
+        }
+        Assert.True(fled);
+        Assert.True(!item || Vector3.Distance(forager.transform.position, item.transform.position) < 6f);
+    }
+
+    [Fact]
     public void DeathDropsExperienceOpensTheSummaryAndOkRespawnsAtLevelOne()
     {
         var player = Alone(StartSingle(), EShapeType.Triangle);
@@ -326,5 +352,29 @@ public class ShapeRuleTests
         var pos = game.FindRandomSpawnPos(game.blockMask);
         Assert.InRange(pos.x, 45f, 75f);
         Assert.InRange(pos.y, -45f, -15f);
+
+        // A section that fills the query's 50 places counts as full, and the next counts afresh.
+        for (int i = 0; i < 50; i++)
+            Object.Instantiate(BlockPrefabs[0], new Vector3(-90, -90, 0), Quaternion.identity);
+        pos = game.FindRandomSpawnPos(game.blockMask);
+        Assert.InRange(pos.x, 45f, 75f);
+        Assert.InRange(pos.y, -45f, -15f);
+    }
+
+    [Fact]
+    public void AWinnersHitCooldownStaysWithItsBlockWhenAnEarlierSlotFrees()
+    {
+        var player = EmptyWorld();
+        player.SetPosition(new Vector3(300, 0, 0));
+        player.ShapeType = EShapeType.Triangle;
+        Object.Instantiate(BlockPrefabs[1], new Vector3(302.5f, 0, 0), Quaternion.identity);
+        Object.Instantiate(BlockPrefabs[1], new Vector3(300, 2.5f, 0), Quaternion.identity);
+        Player.RunFor(0.6f);
+        var slots = player.attack.attackDataList;
+        var (gone, kept) = (slots[0].block, slots[1].block);
+        slots[1].delay = 5f;
+        gone.transform.position = new Vector3(400, 0, 0);
+        Player.RunFor(1.1f);
+        Assert.InRange(slots.Single(d => d.block == kept).delay, 3.5f, 5f);
     }
 }

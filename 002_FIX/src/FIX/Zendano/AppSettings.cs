@@ -45,7 +45,8 @@ namespace FIX.Zendano {
 		/// change.
 		/// </summary>
 		public static void Commit() {
-			PlayerPrefs.SetString("FIX.Zendano.AWSRegion", AWSRegion.SystemName);
+			// No region yet is stored empty, which Load reads back as none.
+			PlayerPrefs.SetString("FIX.Zendano.AWSRegion", AWSRegion?.SystemName ?? string.Empty);
 			PlayerPrefs.SetString("FIX.Zendano.Settings.MasterVolume", MasterVolume.ToString());
 			PlayerPrefs.SetString("FIX.Zendano.Settings.SFXVolume", SFXVolume.ToString());
 			PlayerPrefs.SetString("FIX.Zendano.Settings.BGMVolume", BGMVolume.ToString());

@@ -228,9 +228,8 @@ namespace FIX.Zendano
                                 }
                                 else if (dualResult == EDualResult.Lose)
                                 {
-                                    // targetBlock was cleared earlier in this cycle, so this test
-                                    // sees only a block chosen during the current loop.
-                                    if (targetBlock as BasePlayer)
+                                    // A stronger player is fled at any distance.
+                                    if (iterator.Current.Value as BasePlayer)
                                     {
                                         aiState = EAIState.Run;
                                         targetBlock = iterator.Current.Value;
@@ -344,10 +343,10 @@ namespace FIX.Zendano
                 {
                     curDirection = destDirection;
                 }
-                else if (targetBlock)
+                else if (targetBlock || (aiState == EAIState.Chase && targetItem))
                 {
-                    // A targetItem found in an earlier cycle takes precedence over targetBlock
-                    // while chasing.
+                    // A targetItem takes precedence over targetBlock while chasing, and is
+                    // chased on its own when no block was chosen.
                     if (aiState == EAIState.Chase)
                     {
                         if (targetItem)

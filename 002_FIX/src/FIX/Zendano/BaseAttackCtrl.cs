@@ -143,7 +143,7 @@ namespace FIX.Zendano
                             // carries over; otherwise it takes the first free slot.
                             for (int j = 0; j < storeLength; j++)
                             {
-                                if (attackDataList[j].block == null)
+                                if (attackDataList[j].block == null && !attackDataList.Exists(data => data.block == block))
                                 {
                                     lastIndex = j;
                                     attackDataList[j].block = block;

@@ -226,6 +226,9 @@ namespace FIX.Zendano
 
         public void OnChangeScale(Vector3 scale)
         {
+            // As in DOChangeScale, a running scale tween is killed first.
+            if (mainScaleTweener != null)
+                mainScaleTweener.Kill();
             mainScaleTweener = transform.DOScale(scale, 0.2f).SetEase(Ease.OutQuad).OnComplete(() =>
             {
                 mainScaleTweener = null;

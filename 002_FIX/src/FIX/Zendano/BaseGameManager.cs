@@ -146,6 +146,11 @@ namespace FIX.Zendano
 		public void Start() {
 			cameraCtrl = FindObjectOfType<CameraCtrl>();
 
+			// As in Awake, a network client's manager has no world to fill.
+			if (NetworkManager.singleton && NetworkManagerController.IsClient) {
+				return;
+			}
+
 			if (NetworkManagerController.IsServer) {
 				this.CameraCtrl.mainCam.transform.position = new Vector3(0, 0, -20);
 				this.CameraCtrl.mainCam.orthographicSize = 90f;
@@ -447,10 +452,10 @@ namespace FIX.Zendano
 					// Physics2D.OverlapBoxNonAlloc fills hits from index 0 and does not clear
 					// stale slots past its result count, so the first null slot is read as the
 					// count. The slots before it are then nulled so the next section's query
-					// starts from an empty buffer. If all 50 slots are filled, no null is found,
-					// the buffer is not cleared and the count stays 0.
-					for (int i = 0; i < hits.Length; ++i) {
-						if (hits[i] == null) {
+					// starts from an empty buffer. If all 50 slots are filled, the count is 50
+					// and the whole buffer is cleared.
+					for (int i = 0; i <= hits.Length; ++i) {
+						if (i == hits.Length || hits[i] == null) {
 							for (int j = i - 1; j >= 0; --j) {
 								hits[j] = null;
 							}

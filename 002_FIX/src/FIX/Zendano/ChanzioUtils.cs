@@ -1,5 +1,6 @@
 using DG.Tweening;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -33,19 +34,50 @@ namespace FIX.Zendano
             UIManager.Instance.StartCoroutine(CoTwinkleMaterialColor(renderer, color, duration));
         }
         
+        // The colour a material or image had before the first of its overlapping twinkles, and how
+        // many of those are running.
+        static private readonly Dictionary<Object, (Color origin, int runs)> twinkles = new Dictionary<Object, (Color origin, int runs)>();
+
+        // Returns the colour to restore: the current one, or the one kept by a twinkle still running.
+        static private Color BeginTwinkle(Object target, Color current)
+        {
+            twinkles.TryGetValue(target, out var running);
+            Color origin = running.runs > 0 ? running.origin : current;
+            twinkles[target] = (origin, running.runs + 1);
+            return origin;
+        }
+
+        // True for the last of the overlapping twinkles to end, which restores the colour.
+        static private bool EndTwinkle(Object target)
+        {
+            var running = twinkles[target];
+            if (running.runs > 1)
+            {
+                twinkles[target] = (running.origin, running.runs - 1);
+                return false;
+            }
+            twinkles.Remove(target);
+            return true;
+        }
+
         static private IEnumerator CoTwinkleMaterialColor(MeshRenderer renderer, Color color, float duration)
         {
             renderer.gameObject.SetActive(true);
             // Writes to sharedMaterial, so every renderer that shares this material flashes too.
-            Color originColor = renderer.sharedMaterial.GetColor("_Color");
+            Material material = renderer.sharedMaterial;
+            Color originColor = BeginTwinkle(material, material.GetColor("_Color"));
             renderer.sharedMaterial.SetColor("_Color", color);
             yield return new WaitForSeconds(duration);
+            bool last = EndTwinkle(material);
             // Stops if the renderer was destroyed during the wait; the shared colour is then not
             // restored.
             if (renderer == null)
                 yield break;
-            renderer.sharedMaterial.SetColor("_Color", originColor);
-            renderer.gameObject.SetActive(false);
+            if (last)
+            {
+                renderer.sharedMaterial.SetColor("_Color", originColor);
+                renderer.gameObject.SetActive(false);
+            }
         }
         
         static public void TwinkleUIColor(Image image, Color color, float duration)
@@ -55,10 +87,11 @@ namespace FIX.Zendano
         
         static private IEnumerator CoTwinkleUIColor(Image image, Color color, float duration)
         {
-            Color originColor = image.color;
+            Color originColor = BeginTwinkle(image, image.color);
             image.color = color;
             yield return new WaitForSeconds(duration);
-            image.color = originColor;
+            if (EndTwinkle(image))
+                image.color = originColor;
         }
 
         /// <summary>

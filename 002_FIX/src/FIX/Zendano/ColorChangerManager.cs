@@ -345,9 +345,8 @@ namespace FIX.Zendano
         }
 
         /// <summary>
-        /// Hands out the first free twinkle material. The search walks row 0 first, so the material
-        /// goes to target.arrTwinkleRenderer[i] of the first row with space. Only one renderer is
-        /// filled per call.
+        /// Hands out the first free twinkle material of each row i to target.arrTwinkleRenderer[i],
+        /// so each shape renderer gets one of its own.
         /// </summary>
         public static void AssignTwinkleMaterial(BasePlayer target)
         {
@@ -359,13 +358,12 @@ namespace FIX.Zendano
                 {
                     for (int j=0;j<arrTargetContainer[i].Length;++j)
                     {
-                        // When every slot is in use, the method returns without assigning
-                        // anything.
+                        // When every slot of a row is in use, that renderer is left as it is.
                         if (arrTargetContainer[i][j].isUse == false)
                         {
                             target.arrTwinkleRenderer[i].sharedMaterial = arrTargetContainer[i][j].twinkleMaterial;
                             arrTargetContainer[i][j].isUse = true;
-                            return;
+                            break;
                         }
                     }
                 }
@@ -390,7 +388,7 @@ namespace FIX.Zendano
                         {
                             target.arrTwinkleRenderer[i].sharedMaterial = null;
                             arrTargetContainer[i][j].isUse = false;
-                            return;
+                            break;
                         }
                     }
                 }

@@ -26,8 +26,8 @@ namespace FIX.Zendano {
         }
 
         void Update() {
-            // GetKey is true on every frame the key is held, so OnESCKey fires again each frame.
-            if (Input.GetKey(KeyCode.Escape)) {
+            // GetKeyDown is true only on the frame the key goes down, so a held key fires once.
+            if (Input.GetKeyDown(KeyCode.Escape)) {
                 if (OnlyOnActiveScene) {
                     // In additive scenes, only the active scene's handler reacts.
                     if (UnityEngine.SceneManagement.SceneManager.GetActiveScene() != gameObject.scene)

@@ -120,13 +120,21 @@ namespace FIX.Zendano
                     {
                         bool success = false;
 
-                        if (ProgramConfig.Singleton.GameLift)
+                        try
                         {
-                            success = await StartClientAWSAsync();
+                            if (ProgramConfig.Singleton.GameLift)
+                            {
+                                success = await StartClientAWSAsync();
+                            }
+                            else
+                            {
+                                success = await StartClientAsync();
+                            }
                         }
-                        else
+                        catch (Exception e)
                         {
-                            success = await StartClientAsync();
+                            // A request the service refused fails the connect like any other.
+                            Debug.LogError(e.ToString());
                         }
 
 
@@ -289,7 +297,10 @@ namespace FIX.Zendano
                         Debug.LogWarning($"Reverse DNS lookup failed. Falling back to using original address.");
                     }
 
-                    await StartClientAsync();
+                    if (!await StartClientAsync())
+                    {
+                        return false;
+                    }
 
                     AWSLastGameSessionID = gsid;
                     return true;
@@ -326,7 +337,7 @@ namespace FIX.Zendano
             };
             Func<bool> has_think_time = () => { return proc_clock.Elapsed < AWSOperationTimeout; };
             bool req_flag = false;
-            Action later_request_think = async () =>
+            Func<Task> later_request_think = async () =>
             {
                 if (req_flag) await Task.Delay(AWSRequestDelay, ct);
                 else req_flag = true;
@@ -359,7 +370,7 @@ namespace FIX.Zendano
 
                     try
                     {
-                        later_request_think();
+                        await later_request_think();
 
                         rsp = await __awsClient.SearchGameSessionsAsync(new Amazon.GameLift.Model.SearchGameSessionsRequest()
                         {
@@ -397,7 +408,7 @@ namespace FIX.Zendano
 
                     if (rsp.GameSessions.Count > 0)
                     {
-                        later_request_think();
+                        await later_request_think();
 
                         if (await try_join_gs(rsp.GameSessions[0].GameSessionId))
                         {
@@ -413,7 +424,7 @@ namespace FIX.Zendano
                 try
                 {
                     {
-                        later_request_think();
+                        await later_request_think();
 
                         var rsp = await __awsClient.CreateGameSessionAsync(new Amazon.GameLift.Model.CreateGameSessionRequest()
                         {
@@ -428,7 +439,7 @@ namespace FIX.Zendano
                         {
                             try
                             {
-                                later_request_think();
+                                await later_request_think();
                                 desc_rsp = await __awsClient.DescribeGameSessionDetailsAsync(new Amazon.GameLift.Model.DescribeGameSessionDetailsRequest()
                                 {
                                     GameSessionId = rsp.GameSession.GameSessionId
@@ -445,7 +456,7 @@ namespace FIX.Zendano
                             }
                         }
 
-                        later_request_think();
+                        await later_request_think();
 
                         if (await try_join_gs(rsp.GameSession.GameSessionId))
                         {

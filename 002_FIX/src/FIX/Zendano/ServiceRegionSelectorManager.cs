@@ -73,7 +73,8 @@ namespace FIX.Zendano {
 		
 		protected class __PingData {
 			public string Addr;
-			public double Ping;
+			// -1 until a ping of the region finishes.
+			public double Ping = -1;
 			
 			public Ping WorkUnit;
 		}
@@ -140,7 +141,7 @@ namespace FIX.Zendano {
 					workUnit.WorkUnit.DestroyPing();
 				}
 				foreach(var kv in ipMap) {
-					Debug.LogFormat($"{kv.Key.DisplayName}: {kv.Value.Ping}, successful: {(kv.Value.Ping > 0).ToString()}");
+					Debug.LogFormat($"{kv.Key.DisplayName}: {kv.Value.Ping}, successful: {(kv.Value.Ping >= 0).ToString()}");
 				}
 				await Task.Delay(pingTestDuration);
 			}
@@ -148,8 +149,9 @@ namespace FIX.Zendano {
 			RegionEndpoint closestRegion = null;
 			double? minPing = null;
 			foreach(var kv in ipMap) {
-				// Picks the smallest Ping value; with an empty map closestRegion stays null.
-				if(!minPing.HasValue || minPing.Value > kv.Value.Ping) {
+				// Picks the smallest Ping value of the regions that answered; with none,
+				// closestRegion stays null.
+				if(kv.Value.Ping >= 0 && (!minPing.HasValue || minPing.Value > kv.Value.Ping)) {
 					closestRegion = kv.Key;
 					minPing = kv.Value.Ping;
 				}
