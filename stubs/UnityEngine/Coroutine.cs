@@ -21,6 +21,13 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float until;
+        public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
+        public override bool keepWaiting => Time.unscaledTime < until;
+    }
+
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;

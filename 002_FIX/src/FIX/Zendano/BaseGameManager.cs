@@ -104,9 +104,9 @@ namespace FIX.Zendano
 			for (int i = 0; i < arrItemPrefab.Length; ++i)
 				spawnItemCntMap.Add((EItemType)i, 0);
 
-			arrSectionObjectCnt = new int[sectionCol][];
+			arrSectionObjectCnt = new int[sectionRow][];
 			for (int c = 0; c < arrSectionObjectCnt.Length; ++c) {
-				arrSectionObjectCnt[c] = new int[sectionRow];
+				arrSectionObjectCnt[c] = new int[sectionCol];
 			}
 
 			// Empty handlers let AddPlayer and RemovePlayer invoke the events without null checks.
@@ -488,8 +488,8 @@ namespace FIX.Zendano
 			}
 			// Converts the array index back to a section offset around the origin. For example,
 			// index 5 in a 7-wide grid becomes offset 2, whose centre is at 2 * sectionScale = 60.
-			answerX -= sectionRow/2;
-			answerY -= sectionCol/2;
+			answerX -= sectionCol/2;
+			answerY -= sectionRow/2;
 
 			// The position is picked uniformly inside the chosen section, which spans half a
 			// sectionScale on each side of its centre. For section 2 with scale 30, x lies in [45,

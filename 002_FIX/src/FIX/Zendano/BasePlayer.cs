@@ -919,6 +919,13 @@ namespace FIX.Zendano
         {
             StopAllCoroutines();
 
+            // A pending Stop timer would otherwise fire on the destroyed player.
+            if (observerStop != null)
+            {
+                observerStop.Dispose();
+                observerStop = null;
+            }
+
             if (!NetworkManager.singleton || NetworkManagerController.IsClient)
                 ColorChangerManager.ReleaseTwinkleMaterial(this);
 
@@ -1777,7 +1784,7 @@ namespace FIX.Zendano
         private void OnPlayerRespawned()
         {
             if (NetworkManagerController.IsClient)
-                if (LocalPlayerOutOfRange())
+                if (!LocalPlayerOutOfRange())
                     PlaySFX(ESFXType.SFX_PlayerSpawn);
         }
 

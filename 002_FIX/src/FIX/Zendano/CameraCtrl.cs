@@ -200,7 +200,7 @@ namespace FIX.Zendano
         /// </summary>
         private void BeginZoom(float orthoSize, float duration = 10000000, float delay = 0)
         {
-            beforeOrthoSize = mainCam.fieldOfView;
+            beforeOrthoSize = mainCam.orthographicSize;
 
             zoomDuration = duration;
             targetOrthoSize = orthoSize;
@@ -225,10 +225,10 @@ namespace FIX.Zendano
                 return;
             }
 
-            // Reads fieldOfView here, while the lerp below changes orthographicSize.
-            if(mainCam.fieldOfView < targetOrthoSize + 0.05f)
+            // Within 0.05 of the target, from either side, the size snaps to it.
+            if(Mathf.Abs(mainCam.orthographicSize - targetOrthoSize) < 0.05f)
             {
-                mainCam.fieldOfView = targetOrthoSize;
+                mainCam.orthographicSize = targetOrthoSize;
                 return;
             }
 

@@ -54,9 +54,9 @@ namespace FIX.Zendano
         
         private void FixedUpdate()
         {
-            // The spin eases back toward the base speed. Once it sits within 1 below that speed,
-            // it snaps to the base value, which stops the endless lerp.
-            if (rotAngle > minRotateAnglePerSec || rotAngle < minRotateAnglePerSec - 1)
+            // The spin eases back toward the base speed. Once it sits within 1 of that speed, it
+            // snaps to the base value, which stops the endless lerp.
+            if (rotAngle > minRotateAnglePerSec + 1 || rotAngle < minRotateAnglePerSec - 1)
             {
                 rotAngle = Mathf.Lerp(rotAngle, minRotateAnglePerSec, rotateRecoveryFactor * Time.fixedDeltaTime);
             }

@@ -32,7 +32,7 @@ namespace FIX.Zendano {
 		/// </summary>
 		protected IEnumerator __coroutine() {
 			while (true) {
-				yield return new WaitForSeconds(UpdateInterval);
+				yield return new WaitForSecondsRealtime(UpdateInterval);
 				Text.text = string.Format("FPS: {0,2:F1}", this.__fps);
 			}
 		}

@@ -219,6 +219,7 @@ namespace FIX.Zendano
             networkAccel = basePlayer.Accel;
             networkMaxIdleSqrMagnitude = basePlayer.MaxIdleSqrMagnitude;
             networkMaxBoostSqrMagnitude = basePlayer.MaxBoostSqrMagnitude;
+            networkMaxBoostGauge = basePlayer.MaxBoostGauge;
             networkBoostGauge = basePlayer.BoostGauge;
             networkBoostGaugeRecoveryPerSec = basePlayer.BoostGaugeRecoveryPerSec;
             networkBoostGaugeConsumptionPerSec = basePlayer.BoostGaugeConsumptionPerSec;
@@ -239,6 +240,7 @@ namespace FIX.Zendano
             basePlayer.Accel = networkAccel;
             basePlayer.MaxIdleSqrMagnitude = networkMaxIdleSqrMagnitude;
             basePlayer.MaxBoostSqrMagnitude = networkMaxBoostSqrMagnitude;
+            basePlayer.MaxBoostGauge = networkMaxBoostGauge;
             basePlayer.BoostGauge = networkBoostGauge;
             basePlayer.BoostGaugeRecoveryPerSec = networkBoostGaugeRecoveryPerSec;
             basePlayer.BoostGaugeConsumptionPerSec = networkBoostGaugeConsumptionPerSec;

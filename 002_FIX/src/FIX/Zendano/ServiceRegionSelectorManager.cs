@@ -115,11 +115,11 @@ namespace FIX.Zendano {
 					Debug.LogError(e);
 				}
 			}
-			var list = new List<__PingData>(ipMap.Values);
 			var stopwatch = new Stopwatch();
-			// Each cycle pings every region still in the list, polls until all finish or 5 s pass,
-			// then waits 1 s before the next.
+			// Each cycle pings every region, polls until all finish or 5 s pass, then waits 1 s
+			// before the next.
 			for(int cycle = 0; cycle < NB_PING_TEST_CYCLE; cycle++) {
+				var list = new List<__PingData>(ipMap.Values);
 				stopwatch.Restart();
 				foreach(var workUnit in list) {
 					workUnit.WorkUnit = new Ping(workUnit.Addr);

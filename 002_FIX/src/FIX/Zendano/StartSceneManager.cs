@@ -127,7 +127,9 @@ namespace FIX.Zendano {
 		public void OnBtnServerStart() {
 			this.__networkManager.Init();
 			// An empty address is passed because a server only needs the bind port.
-			this.__syncUIData(string.Empty, this.BindPort.text);
+			if(!this.__syncUIData(string.Empty, this.BindPort.text)) {
+				return;
+			}
 			if(!this.__networkManager.StartServer()) {
 				this.ShowErrorMessage("Failed to start as server!");
 			}
@@ -152,12 +154,16 @@ namespace FIX.Zendano {
 			PlayerPrefs.SetString("FIX.Chanzio.PlayerName", this.UserName.text);
 			try {
 				if(this.gameObject.scene.name == "TestStart") { // Direct IP client mode
-					this.__syncUIData(this.TargetAddr.text, this.TargetPort.text);
+					if(!this.__syncUIData(this.TargetAddr.text, this.TargetPort.text)) {
+						// The port's error stays shown as the process ends.
+						this.OnProcessEnd(false, this.ErrorMessage.text, null);
+						return;
+					}
 					result = await this.__networkManager.StartClientAsync();
 				} else { // AWS client mode
 					// A matchmaking call still running after AWSOperationTimeout is cancelled
 					// through this token.
-					CancellationTokenSource ct = new CancellationTokenSource(this.__networkManager.AWSOperationTimeout);
+					using CancellationTokenSource ct = new CancellationTokenSource(this.__networkManager.AWSOperationTimeout);
 					Task<bool> t = this.__networkManager.StartClientAWSAsync(ct.Token);
 					result = await t;
 				}
@@ -237,14 +243,19 @@ namespace FIX.Zendano {
 			}
 		}
 
-		protected void __syncUIData(string addr, string portStr) {
+		/// <summary>
+		/// False after showing the error of a port that is not a number from 0 to 65535.
+		/// </summary>
+		protected bool __syncUIData(string addr, string portStr) {
 			try {
 				// On a bad port, the address is left unchanged too, because the parse throws
 				// before the address line runs.
 				this.__networkManager.networkPort = ushort.Parse(portStr);
 				this.__networkManager.networkAddress = addr.Trim();
-			} catch(FormatException e) {
+				return true;
+			} catch(Exception e) when(e is FormatException || e is OverflowException) {
 				this.ShowErrorMessage("invalid port.", e);
+				return false;
 			}
 		}
 

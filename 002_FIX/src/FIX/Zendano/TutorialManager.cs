@@ -150,6 +150,8 @@ namespace FIX.Zendano
                     arrPanelTutorial[1].SetActive(false);
                     uiManager.touchJoystick.gameObject.SetActive(false);
                     yield return new WaitForSeconds(1.0f);
+                    // The joystick's touches set the flag too, so it is cleared for a new tap.
+                    isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
                     yield return new WaitUntil(() => isTouchScreen);
                     panelTutorialContinue.SetActive(false);
@@ -355,6 +357,7 @@ namespace FIX.Zendano
                     do
                     {
                         isRestart = false;
+                        isTouchScreen = false;
                         player.Respawned();
                         player.Init();
                         player.Heal(1, 1);
@@ -373,11 +376,9 @@ namespace FIX.Zendano
                         yield return new WaitForSeconds(1.5f);
                         arrPanelTutorial[15].SetActive(true);
                         yield return new WaitForSeconds(0.5f);
+                        // isTouchScreen is cleared at the start of every pass, so the tap that
+                        // ended a lost round does not start the next round's bot.
                         panelTutorialContinue.SetActive(true);
-                        // isTouchScreen is not cleared before this wait on the first pass, so a
-                        // tap left over from the previous stage lets it pass at once. On later
-                        // passes it was cleared at the end of the previous pass, so a new tap is
-                        // needed.
                         yield return new WaitUntil(() => isTouchScreen);
                         panelTutorialContinue.SetActive(false);
                         timer = 0;

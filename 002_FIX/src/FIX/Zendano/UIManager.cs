@@ -602,7 +602,7 @@ public partial class UIManager : MonoBehaviour {
     }
 
     void OnActivateSkill() {
-        btnEMP.DOKill(false);
+        btnEMP.transform.DOKill(false);
         imgEMP.enabled = true;
         btnEMP.transform.localScale = Vector3.one;
         btnEMP.transform.DOPunchScale(Vector3.one * 0.3f, 0.2f);
@@ -613,7 +613,7 @@ public partial class UIManager : MonoBehaviour {
     /// </summary>
     void OnEndSkillCooltime(bool canUse) {
         if ( canUse ) {
-            btnEMP.DOKill(false);
+            btnEMP.transform.DOKill(false);
             imgEMP.enabled = !canUse;
             btnEMP.transform.localScale = Vector3.one;
             btnEMP.transform.DOPunchScale(Vector3.one * 0.3f, 0.2f);

@@ -22,7 +22,10 @@ namespace FIX.Zendano
             // Every axis that is switched on gets the same angle, and an axis that is off is held
             // at 0.
             rotVector = new Vector3(isXRotate ? rotAngle : 0f, isYRotate ? rotAngle : 0f, isZRotate ? rotAngle : 0f);
-            this.transform.localRotation = Quaternion.Euler(rotVector);
+            if (isLocalRotate)
+                this.transform.localRotation = Quaternion.Euler(rotVector);
+            else
+                this.transform.rotation = Quaternion.Euler(rotVector);
         }
     }
 }
