@@ -23,10 +23,10 @@ public class GameObjectPool
     protected Dictionary<GameObject, GameObject> __originalMap = new Dictionary<GameObject, GameObject>();
     protected HashSet<GameObject> __deployed = new HashSet<GameObject>();
 
-    protected static IPoolableGameObject[] __getPGO(GameObject o) => o.GetComponents<IPoolableGameObject>();
+    protected static IPoolableGameObject[] __getPoolables(GameObject o) => o.GetComponents<IPoolableGameObject>();
     
 
-    public uint DeployedCount { get => ((uint)__deployed.Count); }
+    public uint DeployedCount { get => (uint)__deployed.Count; }
     public uint IdleCount { get {
         uint r = 0;
         foreach(var kv in __idle)
@@ -65,8 +65,8 @@ public class GameObjectPool
         __deployed.Add(o);
 
         // Hooks run after the object is recorded as deployed, so a hook may call Despawn on it.
-        foreach(var pgo in __getPGO(o)) {
-            pgo.OnSpawn(this);
+        foreach(var poolable in __getPoolables(o)) {
+            poolable.OnSpawn(this);
         }
 
         return o;
@@ -86,8 +86,8 @@ public class GameObjectPool
         }
 
         if (__deployed.Contains(spawnedObject)) {
-            foreach(var pgo in __getPGO(spawnedObject)) {
-                pgo.OnDespawn(this);
+            foreach(var poolable in __getPoolables(spawnedObject)) {
+                poolable.OnDespawn(this);
             }
 
             // The object is only deactivated here; Spawn never reactivates it, so the caller or an

@@ -19,7 +19,7 @@ public abstract class Interpolator
     public double Start => __start;
     public double End => __end;
 
-    public abstract double TransformT(double dt);
+    public abstract double TransformT(double t);
 
     public virtual void SetRange(double start, double end) {
         if (double.IsNaN(start) || double.IsNaN(end)) {

@@ -14,9 +14,9 @@ namespace FIX
         public Component Slider;
         public double Duration = 1.0;
 
-        protected TimeNormalizer __tn = new TimeNormalizer();
+        protected TimeNormalizer __timeNormalizer = new TimeNormalizer();
         protected Interpolator __valueInterpolator;
-        protected PropertyInfo __slider = null;
+        protected PropertyInfo __valueProperty = null;
         protected bool __animating = false;
 
         public ValueInterpolator() {
@@ -36,25 +36,25 @@ namespace FIX
 
 
         public virtual void Awake() {
-            // The property is looked up once in Awake; a component without "value" leaves __slider
-            // null and all sets are ignored.
-            if (Slider != null) { __slider = Slider.GetType().GetProperty("value"); }
+            // The property is looked up once in Awake; a component without "value" leaves
+            // __valueProperty null and all sets are ignored.
+            if (Slider != null) { __valueProperty = Slider.GetType().GetProperty("value"); }
         }
 
         public virtual void Update() {
             if (Slider != null) {
-                if (!double.IsNaN(__tn.Start)) {
+                if (!double.IsNaN(__timeNormalizer.Start)) {
 
                     // Duration is reread every frame, so changing it mid-animation rescales
                     // progress.
-                    __tn.Duration = Duration;
-                    double t = __tn.Normalize(Time.time);
+                    __timeNormalizer.Duration = Duration;
+                    double t = __timeNormalizer.Normalize(Time.time);
 
                     // Clamping to 1 and clearing Start ends the animation after one exact final
                     // value.
                     if (t >= 1.0) {
                         t = 1.0;
-                        __tn.Start = double.NaN;
+                        __timeNormalizer.Start = double.NaN;
                         OnAnimationEnd();
                     }
                     __setValue(__valueInterpolator.Interpolate(t));
@@ -78,33 +78,33 @@ namespace FIX
         public void CancelInterpolation() {
             // Jumps a running animation to its end value and raises OnAnimationEnd; with none
             // running there is nothing to cancel.
-            if (double.IsNaN(__tn.Start)) { return; }
+            if (double.IsNaN(__timeNormalizer.Start)) { return; }
             __setValue(TargetValue);
-            __tn.Start = double.NaN;
+            __timeNormalizer.Start = double.NaN;
             OnAnimationEnd();
         }
         public void SetTargetValue(double v, bool animate=true) {
             // Without a resolved property there is nothing to animate, so the value is set
             // directly.
-            if(animate && __slider != null) {
+            if(animate && __valueProperty != null) {
                 __valueInterpolator.SetRange(__getValue(), v);
-                __tn.Start = Time.time;
+                __timeNormalizer.Start = Time.time;
                 OnAnimationStart();
             }
             else {
                 // A running animation ends here, so its end subscribers are told.
-                bool wasAnimating = !double.IsNaN(__tn.Start);
+                bool wasAnimating = !double.IsNaN(__timeNormalizer.Start);
                 __setValue(v);
-                __tn.Start = double.NaN;
+                __timeNormalizer.Start = double.NaN;
                 if (wasAnimating) { OnAnimationEnd(); }
             }
         }
 
         protected virtual void __setValue(double v) {
-            if (Slider != null && __slider != null) { __slider.SetValue(Slider, (float)v); }
+            if (Slider != null && __valueProperty != null) { __valueProperty.SetValue(Slider, (float)v); }
         }
         protected virtual double __getValue() =>
-            __slider == null ? double.NaN : (float)__slider.GetValue(Slider);
+            __valueProperty == null ? double.NaN : (float)__valueProperty.GetValue(Slider);
     }//class ValueInterpolator
 
 

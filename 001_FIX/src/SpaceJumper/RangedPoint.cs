@@ -57,7 +57,7 @@ namespace FIX.SpaceJumper
         }
 
         public void SetRange(double min, double max, double? v=null) {
-            __setRnage(min, max);
+            __setRange(min, max);
             if (v.HasValue) {
                 // With v given, the clamped value replaces the one kept by the range change and
                 // OnChange fires.
@@ -77,7 +77,7 @@ namespace FIX.SpaceJumper
             }
         }
         protected void __update() => __update(__value);
-        protected void __setRnage(double min, double max) {
+        protected void __setRange(double min, double max) {
             // Requires min strictly below max; the current value is then clamped into the new
             // range.
             if(min==max || min > max) {
