@@ -14,14 +14,14 @@ namespace Snart
 		/// Shared factory behind Executors.DefaultFactory, so every caller draws names from one
 		/// pool and thread counter.
 		/// </summary>
-		public static Threading.DefaultThreadFactory DTF =
+		public static Threading.DefaultThreadFactory ThreadFactory =
 		  new Threading.DefaultThreadFactory();
 		
 		
 		/// <summary>
 		/// Shared service behind Executors.ThreadPoolExecutorService.
 		/// </summary>
-		public static Threading.ThreadPoolExecutorService TPES =
+		public static Threading.ThreadPoolExecutorService ExecutorService =
 		  new Threading.ThreadPoolExecutorService();
 	}
 	
@@ -49,7 +49,7 @@ namespace Snart
 			
 			// Dividing the smaller by the larger keeps the result within [0, 1]; for example 1 and
 			// 4 give 0.25, and equal values give 1.
-			return (double)Math.Min(u64, u64_2) / (double)Math.Max(u64, u64_2);
+			return (double)Math.Min(u64, u64_2) / Math.Max(u64, u64_2);
 		}
 	}
 
@@ -203,8 +203,8 @@ namespace Snart
 		{
 			switch (v) {
 				// char is an unsigned 16-bit code, so its code value is returned; 'A' gives 65.
-				case char s8:
-					return s8;
+				case char c16:
+					return c16;
 					
 				case short s16:
 					return s16;

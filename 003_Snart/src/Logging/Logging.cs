@@ -205,9 +205,9 @@ namespace Snart.Logging
 		}
 		
 		// the logger category
-		protected string __myCat;
+		protected string __category;
 		
-		public string Category => __myCat;
+		public string Category => __category;
 		
 		// is the logger disposed?
 		protected bool __disposed;
@@ -230,7 +230,7 @@ namespace Snart.Logging
 			__filterLevel = LogLevel.INFO_0;
 			// The name comes from the hash code, for example hash 255 gives "Logger@0x000000FF".
 			// Hash codes can repeat, so the name is not guaranteed unique.
-			__myCat = LogUtils.CategorizeObject("Logger", this);
+			__category = LogUtils.CategorizeObject("Logger", this);
 			__disposed = false;
 			
 			__lastLog = null;
@@ -242,7 +242,7 @@ namespace Snart.Logging
 		public void Log(string cat, LogLevel level, string msg)
 		{
 			// After Dispose every call throws ObjectDisposedException.
-			__dropif_disposed();
+			__throwIfDisposed();
 			
 			// the filter level works one-way
 			
@@ -305,7 +305,7 @@ namespace Snart.Logging
 				// example "Last message repeated 3 times."
 				__log(new LogTuple
 				{
-					Category = __myCat,
+					Category = __category,
 					Level = __lastLog.Value.Level,
 					Message = $"Last message repeated {__lastLogCount} {((__lastLogCount == 1) ? "time" : "times")}."
 				});
@@ -317,7 +317,7 @@ namespace Snart.Logging
 			__lastLog = null;
 		}
 		
-		protected void __dropif_disposed()
+		protected void __throwIfDisposed()
 		{
 			if (__disposed) {
 				throw new ObjectDisposedException(GetType().Name);
@@ -336,7 +336,7 @@ namespace Snart.Logging
 		
 		
 		// a context has an admin category (the object itself)
-		protected string __cat;
+		protected string __category;
 		
 		// and a logger
 		protected Logger __logger;
@@ -347,14 +347,14 @@ namespace Snart.Logging
 		{
 			// The logger is not checked here; a null one fails only on the first Log.
 			__logger = logger;
-			__cat = cat;
+			__category = cat;
 		}
 		
 		
 		public void Log(LogLevel level, string msg) =>
-		  __logger.Log(__cat, level, msg);
+		  __logger.Log(__category, level, msg);
 
 		// log using the log level stored in this context
-		public void Log(string msg) => __logger.Log(__cat, Level, msg);
+		public void Log(string msg) => __logger.Log(__category, Level, msg);
 	}
 }

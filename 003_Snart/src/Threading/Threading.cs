@@ -32,8 +32,8 @@ namespace Snart.Threading
 		// get termination status
 		bool IsTerminated { get; }
 		
-		// blocks thread until all termiante, shutdown request, or timeout
-		bool AwaitTermination(TimeSpan timeut);
+		// blocks thread until all terminate, shutdown request, or timeout
+		bool AwaitTermination(TimeSpan timeout);
 
 		// invoke actions and block for completion
 		List<Task> InvokeAll(IEnumerable<System.Action> actions,
@@ -125,11 +125,11 @@ namespace Snart.Threading
 	// main executors class
 	public static class Executors
 	{
-		// the default executor, just a static reference to Internal.DTF
-		public static IThreadFactory DefaultFactory => Internal.DTF;
+		// the default thread factory, just a static reference to Internal.ThreadFactory
+		public static IThreadFactory DefaultFactory => Internal.ThreadFactory;
 		
-		// the default executor service, just a static reference to Internal.TPES
-		public static IExecutorService ThreadPoolExecutorService => Internal.TPES;
+		// the default executor service, just a static reference to Internal.ExecutorService
+		public static IExecutorService ThreadPoolExecutorService => Internal.ExecutorService;
 	}
 	
 	// a completely managed executor service
