@@ -56,8 +56,7 @@ namespace Unity {
 				writer.Write((UInt16)0);
 				return;
 			}
-			UInt16 num = (UInt16)value.Length;
-			writer.Write(num);
+			writer.Write((UInt16)value.Length);
 			for (UInt16 i = 0; i < value.Length; i++) {
 				_WriteScoreData_None(writer, value[i]);
 			}
@@ -79,12 +78,12 @@ namespace Unity {
 		/// back as empty.
 		/// </summary>
 		public static FIX.Zendano.ScoreData[] _ReadArrayScoreData_None(NetworkReader reader) {
-			Int32 num = reader.ReadUInt16();
-			if (num == 0) {
+			Int32 count = reader.ReadUInt16();
+			if (count == 0) {
 				return new FIX.Zendano.ScoreData[0];
 			}
-			FIX.Zendano.ScoreData[] array = new FIX.Zendano.ScoreData[num];
-			for (int i = 0; i < num; i++) {
+			FIX.Zendano.ScoreData[] array = new FIX.Zendano.ScoreData[count];
+			for (int i = 0; i < count; i++) {
 				array[i] = _ReadScoreData_None(reader);
 			}
 			return array;

@@ -125,11 +125,8 @@ namespace FIX.Zendano
 			[param: In]
 			set
 			{
-				var changed = value;
-				ref var local = ref networkIsSkillActivating;
 				// Dirty bit 1 belongs to networkIsSkillActivating and must match the masks in
 				// OnSerialize and OnDeserialize.
-				var num = 1;
 				// On a host the local client gets no update message for its own change, so the
 				// hook runs here; the guard stops re-entry when the hook writes back.
 				if (Networking.NetworkServer.localClientActive && !this.syncVarHookGuard)
@@ -138,7 +135,7 @@ namespace FIX.Zendano
 					this.SyncIsSkillActivating(value);
 					this.syncVarHookGuard = false;
 				}
-				this.SetSyncVar(changed, ref local, (uint)num);
+				this.SetSyncVar(value, ref networkIsSkillActivating, 1u);
 			}
 		}
 
@@ -148,17 +145,14 @@ namespace FIX.Zendano
 			[param: In]
 			set
 			{
-				var changed = value;
-				ref var local = ref networkCanUse;
 				// Dirty bit 2 belongs to networkCanUse.
-				var num = 2;
 				if (Networking.NetworkServer.localClientActive && !this.syncVarHookGuard)
 				{
 					this.syncVarHookGuard = true;
 					this.SyncCanUse(value);
 					this.syncVarHookGuard = false;
 				}
-				this.SetSyncVar(changed, ref local, (uint)num);
+				this.SetSyncVar(value, ref networkCanUse, 2u);
 			}
 		}
 		#endregion
@@ -177,41 +171,36 @@ namespace FIX.Zendano
 				return true;
 			}
 
-			var flag = false;
-			var local = 1u;
-			var flag2 = (base.syncVarDirtyBits & local) != 0u;
+			var wroteDirtyBits = false;
 
-			if (flag2)
+			if ((base.syncVarDirtyBits & 1u) != 0u)
 			{
-				if (!flag)
+				if (!wroteDirtyBits)
 				{
 					// The mask goes out once, ahead of the first changed value. For example, if
 					// both values changed the mask is 3 followed by two booleans; if only CanUse
 					// changed it is 2 followed by one boolean.
 					writer.WritePackedUInt32(base.syncVarDirtyBits);
-					flag = true;
+					wroteDirtyBits = true;
 				}
 				writer.Write(networkIsSkillActivating);
 			}
 
-			var local2 = 2u;
-			var flag3 = (base.syncVarDirtyBits & local2) != 0u;
-
-			if (flag3)
+			if ((base.syncVarDirtyBits & 2u) != 0u)
 			{
-				if (!flag)
+				if (!wroteDirtyBits)
 				{
 					writer.WritePackedUInt32(base.syncVarDirtyBits);
-					flag = true;
+					wroteDirtyBits = true;
 				}
 				writer.Write(networkCanUse);
 			}
 
-			if (!flag)
+			if (!wroteDirtyBits)
 			{
 				writer.WritePackedUInt32(this.syncVarDirtyBits);
 			}
-			return flag;
+			return wroteDirtyBits;
 		}
 		/// <summary>
 		/// SyncVar 값을 읽는 함수
@@ -227,12 +216,12 @@ namespace FIX.Zendano
 			}
 
 			// Bits are tested in the same order they were written, so bit 1 is read before bit 2.
-			var num = (int)reader.ReadPackedUInt32();
-			if ((num & 1) != 0)
+			var dirtyBits = (int)reader.ReadPackedUInt32();
+			if ((dirtyBits & 1) != 0)
 			{
 				SyncIsSkillActivating(reader.ReadBoolean());
 			}
-			if ((num & 2) != 0)
+			if ((dirtyBits & 2) != 0)
 			{
 				SyncCanUse(reader.ReadBoolean());
 			}

@@ -87,15 +87,15 @@ namespace FIX.Zendano
 			// visible 범위의 player만 connection 추가
 			foreach (var hitCollider in hitColliders)
 			{
-				var visCheck = hitCollider.GetComponent<BasePlayer>();
+				var hitPlayer = hitCollider.GetComponent<BasePlayer>();
 
-				if (visCheck != null)
+				if (hitPlayer != null)
 				{
-					if (visCheck.IsClientOverNetwork)
+					if (hitPlayer.IsClientOverNetwork)
 					{
-						if (CheckVisible(visCheck))
-							if (visCheck.networkPlayer.connectionToClient != null)
-								observers.Add(visCheck.networkPlayer.connectionToClient);
+						if (CheckVisible(hitPlayer))
+							if (hitPlayer.networkPlayer.connectionToClient != null)
+								observers.Add(hitPlayer.networkPlayer.connectionToClient);
 					}
 				}
 			}
@@ -152,8 +152,7 @@ namespace FIX.Zendano
 
 		public override bool OnSerialize(Networking.NetworkWriter writer, bool forceAll)
 		{
-			var result = default(bool);
-			return result;
+			return false;
 		}
 
 		public override void OnDeserialize(Networking.NetworkReader reader, bool initialState)

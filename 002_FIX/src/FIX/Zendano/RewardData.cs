@@ -188,9 +188,6 @@ namespace FIX.Zendano
             [param: In]
             set
             {
-                Int32 value1 = value;
-                ref Int32 local = ref Score;
-                Int32 num = 64;
                 // On a host the local client never gets a deserialise call, so the hook is run by
                 // hand; the guard stops OnChangeScore from recursing into this setter endlessly.
                 if (NetworkServer.localClientActive && !base.syncVarHookGuard)
@@ -199,7 +196,7 @@ namespace FIX.Zendano
                     OnChangeScore(value);
                     base.syncVarHookGuard = false;
                 }
-                SetSyncVar(value1, ref local, (uint)num);
+                SetSyncVar(value, ref Score, 64u);
             }
         }
 
@@ -243,93 +240,93 @@ namespace FIX.Zendano
                 writer.Write(LastScoreUpdate);
                 return true;
             }
-            Boolean flag = false;
+            Boolean wroteDirtyBits = false;
             if ((base.syncVarDirtyBits & 1u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)BlockTriangleKillCnt);
             }
             if ((base.syncVarDirtyBits & 2u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)BlockSquareKillCnt);
             }
             if ((base.syncVarDirtyBits & 4u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)BlockPentagonKillCnt);
             }
             if ((base.syncVarDirtyBits & 8u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)PlayerTriangleKillCnt);
             }
             if ((base.syncVarDirtyBits & 16u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)PlayerSquareKillCnt);
             }
             if ((base.syncVarDirtyBits & 32u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)PlayerPentagonKillCnt);
             }
             if ((base.syncVarDirtyBits & 64u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.WritePackedUInt32((UInt32)Score);
             }
             if ((base.syncVarDirtyBits & 128u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.Write(KilledBy);
             }
             if ((base.syncVarDirtyBits & 256u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.Write(LastScoreUpdate);
             }
-            if (!flag)
+            if (!wroteDirtyBits)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
             }
-            return flag;
+            return wroteDirtyBits;
         }
 
         public override void OnDeserialize(NetworkReader reader, Boolean initialState)
@@ -349,42 +346,42 @@ namespace FIX.Zendano
                 LastScoreUpdate = reader.ReadSingle();
                 return;
             }
-            Int32 num = (Int32)reader.ReadPackedUInt32();
-            if ((num & 1) != 0)
+            Int32 dirtyBits = (Int32)reader.ReadPackedUInt32();
+            if ((dirtyBits & 1) != 0)
             {
                 BlockTriangleKillCnt = (Int16)reader.ReadPackedUInt32();
             }
-            if ((num & 2) != 0)
+            if ((dirtyBits & 2) != 0)
             {
                 BlockSquareKillCnt = (Int16)reader.ReadPackedUInt32();
             }
-            if ((num & 4) != 0)
+            if ((dirtyBits & 4) != 0)
             {
                 BlockPentagonKillCnt = (Int16)reader.ReadPackedUInt32();
             }
-            if ((num & 8) != 0)
+            if ((dirtyBits & 8) != 0)
             {
                 PlayerTriangleKillCnt = (Int16)reader.ReadPackedUInt32();
             }
-            if ((num & 16) != 0)
+            if ((dirtyBits & 16) != 0)
             {
                 PlayerSquareKillCnt = (Int16)reader.ReadPackedUInt32();
             }
-            if ((num & 32) != 0)
+            if ((dirtyBits & 32) != 0)
             {
                 PlayerPentagonKillCnt = (Int16)reader.ReadPackedUInt32();
             }
-            if ((num & 64) != 0)
+            if ((dirtyBits & 64) != 0)
             {
                 // The score goes through the hook instead of the field so that clients run the
                 // same path as a host.
                 OnChangeScore((Int32)reader.ReadPackedUInt32());
             }
-            if ((num & 128) != 0)
+            if ((dirtyBits & 128) != 0)
             {
                 KilledBy = reader.ReadString();
             }
-            if ((num & 256) != 0)
+            if ((dirtyBits & 256) != 0)
             {
                 LastScoreUpdate = reader.ReadSingle();
             }
