@@ -20,7 +20,7 @@ namespace FIX.Zendano {
 		public int OverrideAds = -1;
 		public bool TestAds = true;
 
-		protected AdConfig __detAdConfig;
+		protected AdConfig __adConfig;
 		protected HashSet<AdPlacement> __managedAdSet = new HashSet<AdPlacement>();
 
 		/// <summary>
@@ -68,16 +68,16 @@ namespace FIX.Zendano {
 
                     switch(Application.platform) {
                         case RuntimePlatform.Android:
-                            __detAdConfig = ProgramConfig.GoogleMobileAds.Android;
+                            __adConfig = ProgramConfig.GoogleMobileAds.Android;
                             break;
                         case RuntimePlatform.IPhonePlayer:
-                            __detAdConfig = ProgramConfig.GoogleMobileAds.IOS;
+                            __adConfig = ProgramConfig.GoogleMobileAds.IOS;
                             break;
                         default:
                             throw new NotSupportedException("Unsupported platform.");
                      }
 
-                     MobileAds.Initialize(__detAdConfig.AppID);
+                     MobileAds.Initialize(__adConfig.AppID);
                 } catch(NotSupportedException) {
                     killSelf = true;
                     AdState = State.NOT_SUPPORTED;
@@ -96,7 +96,7 @@ namespace FIX.Zendano {
 		/// </summary>
 		public AdPlacement PlaceAd(IAdLayout l) {
 			if(isActiveAndEnabled)
-                return l.Place(__detAdConfig, __buildAdReq(), TestAds);
+                return l.Place(__adConfig, __buildAdReq(), TestAds);
             else
                 return null;
 		}

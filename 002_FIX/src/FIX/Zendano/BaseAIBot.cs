@@ -92,7 +92,7 @@ namespace FIX.Zendano
             {
                 StartCoroutine(CoAIProcess());
             }
-            SpawnParticle(0, transform.position);
+            SpawnParticle((int)EParticleType.Appear, transform.position);
 
             if (ShapeType == EShapeType.None)
             {

@@ -10,7 +10,7 @@ namespace FIX.Zendano
 
     public class BaseBlock : MonoBehaviour, IShape
     {
-        #region Action Evnets
+        #region Action Events
         /// <summary>
         /// Each change event fires before the backing field is written, so a handler that reads the
         /// property still sees the old value.
@@ -325,7 +325,7 @@ namespace FIX.Zendano
         /// Rewards go only when the attacker is a BasePlayer, and an AI bot gets 1.5x the score.
         /// The IsDead guard stops a second kill from paying out twice.
         /// </summary>
-        public virtual void Dead(BaseBlock attaker)
+        public virtual void Dead(BaseBlock attacker)
         {
             if (NetworkManagerController.IsClient)
                 return;
@@ -335,25 +335,25 @@ namespace FIX.Zendano
 
             IsDead = true;
 
-            BasePlayer temp = attaker as BasePlayer;
-            if (temp != null)
+            BasePlayer attackerPlayer = attacker as BasePlayer;
+            if (attackerPlayer != null)
             {
                 // The experience table is indexed by the EScaleType ordinal, so that array must
                 // cover every enum value in use.
-                GiveExperience(temp, DataManager.R.arrDieExpPoint[(int)scaleType]);
-                int score = GetScoreBySclaeType(ScaleType);
-                if (temp as BaseAIBot != null)
+                GiveExperience(attackerPlayer, DataManager.R.arrDieExpPoint[(int)scaleType]);
+                int score = GetScoreByScaleType(ScaleType);
+                if (attackerPlayer as BaseAIBot != null)
                     score = (int)(score * 1.5f);
-                temp.AddScore(score);
+                attackerPlayer.AddScore(score);
 
-                temp.SpawnParticle(2, transform.position);  // Hit Kill Particle
+                attackerPlayer.SpawnParticle((int)EParticleType.Eat, transform.position);  // Hit Kill Particle
 
                 if (NetworkManager.singleton != null)
                 {
-                    temp.rewardData.AddKillCnt(this);
+                    attackerPlayer.rewardData.AddKillCnt(this);
                 }
 
-                temp.attack.RemoveBlockInList(this);       // Target이었던 블럭 리스트에서 죽이면 없에줌
+                attackerPlayer.attack.RemoveBlockInList(this);       // Target이었던 블럭 리스트에서 죽이면 없에줌
             }
 
             // Clearing the event after invoking it means later invocations of EventDead would
@@ -376,7 +376,7 @@ namespace FIX.Zendano
             if (IsDead == true)
                 return;
 
-            BasePlayer temp = attacker as BasePlayer;
+            BasePlayer attackerPlayer = attacker as BasePlayer;
             // The check uses the float damage, but the subtraction truncates it. For example, hp
             // 10 with damage 9.7 leaves 1.
             HP = hp - damage <= 0 ? 0 : hp - (int)damage;
@@ -386,9 +386,9 @@ namespace FIX.Zendano
             }
             else
             {
-                if (temp != null)
+                if (attackerPlayer != null)
                 {
-                    temp.SpawnParticle(1, transform.position);
+                    attackerPlayer.SpawnParticle((int)EParticleType.TakeDamage, transform.position);
                 }
             }
         }
@@ -417,7 +417,7 @@ namespace FIX.Zendano
             if (NetworkManagerController.IsClient)
                 return;
 
-            target.SpawnParticle(1, transform.position);
+            target.SpawnParticle((int)EParticleType.TakeDamage, transform.position);
 
             // Damage is a fraction of the target's maxHP. For example, a Large block against 200
             // maxHP deals 50. After striking, the block dies with no attacker, so nobody is
@@ -443,7 +443,7 @@ namespace FIX.Zendano
             return 1f;
         }
 
-        public virtual int GetScoreBySclaeType(EScaleType scaleType)
+        public virtual int GetScoreByScaleType(EScaleType scaleType)
         {
             switch (scaleType)
             {
@@ -466,7 +466,7 @@ namespace FIX.Zendano
             // example, maxHP 100 at hp 95 with ratio 0.1 and factor 1 gives 10, clamped to 5.
             int heal = (int)(maxHP * (healRatio * healFactor));
             heal = hp + heal > maxHP ? maxHP - hp : heal;
-            HP = hp + (int)heal;
+            HP = hp + heal;
 
             EventHeal(heal);
             return heal;

@@ -123,7 +123,7 @@ namespace FIX.Zendano
                 // 사운드 처리
                 if (owner.isLocalPlayer)
                 {
-                    SoundManager.Instance.PlaySFX(ESFXType.SFX_Eat, 0.8f + ((float)value / (float)LevelUpExp * 1.4f), 1f);
+                    SoundManager.Instance.PlaySFX(ESFXType.SFX_Eat, 0.8f + ((float)value / LevelUpExp * 1.4f), 1f);
                 }
 
                 exp = value;

@@ -117,9 +117,9 @@ namespace FIX.Zendano
 			if (!NetworkManager.singleton) {
 				// for when object has been placed in the Scene window,
 				// and presses the play button but doesn't have network components yet
-				BasePlayer p_comp = Instantiate(basePlayerPrefab, Vector3.zero, Quaternion.identity).GetComponent<BasePlayer>();
-				p_comp.isLocalPlayer = true;
-				DataManager.mainShapeObject = p_comp;
+				BasePlayer localPlayer = Instantiate(basePlayerPrefab, Vector3.zero, Quaternion.identity).GetComponent<BasePlayer>();
+				localPlayer.isLocalPlayer = true;
+				DataManager.mainShapeObject = localPlayer;
 			}
 			else if (NetworkManagerController.IsServer) {
 				// load bot names
@@ -224,7 +224,7 @@ namespace FIX.Zendano
 		}
 
 		IEnumerator CoScoreboardUpdate() {
-			PlayerScoreComparer player_comp = new PlayerScoreComparer();
+			PlayerScoreComparer comparer = new PlayerScoreComparer();
 
 			while (true) {
 				yield return new WaitForSeconds(ScoreboardUpdateInterval);
@@ -268,7 +268,7 @@ namespace FIX.Zendano
 					// receive a personal place.
 					if (player.IsClientOverNetwork) conn_player_map.Add(player.networkPlayer.connectionToClient, player);
 				}
-				sorted_players.Sort(player_comp);
+				sorted_players.Sort(comparer);
 
 				// If there is at least one player then the first rank player should be exist.
 				if (0 < sorted_players.Count) sorted_players[0].FirstRanker = true;
@@ -410,10 +410,10 @@ namespace FIX.Zendano
 		void SpawnAIBotInRange(int cnt) {
 			int levelRand;
 			int botRank = 30;
-			// Bot score is the accumulated experience divided by the exp value at index 2, times
+			// Bot score is the accumulated experience divided by a large block's exp value, times
 			// botRank, plus noise. For example, 3000 exp with a divisor of 100 gives 30 * 30 =
 			// 900, plus 0 to 499.
-			int defaultExp = DataManager.R.arrDieExpPoint[2];
+			int defaultExp = DataManager.R.arrDieExpPoint[(int)EScaleType.Large];
 			for (int i = 0; i < cnt; ++i) {
 				var aiBot = SpawnRandomAIBot(FindRandomSpawnPos(aiBotMask));
 				if (aiBot) {
@@ -562,7 +562,7 @@ namespace FIX.Zendano
 						}
 					}
 					player.VisibleRange = player.DefaultVisibleRange;
-					player.SpawnParticle(0, player.transform.position);
+					player.SpawnParticle((int)EParticleType.Appear, player.transform.position);
 					// The int Range excludes 3, so only shapes 0 to 2 are picked on respawn.
 					player.ShapeType = (EShapeType)Random.Range(0, 3);
 					yield return new WaitForSeconds(0.5f);

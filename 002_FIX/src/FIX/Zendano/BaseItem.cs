@@ -52,7 +52,7 @@ namespace FIX.Zendano
         public Action<float> EventChangeOriginScale;
         public Action<float> EventChangeValue;
         public Action<BaseItem> EventUseItem;
-        public Action<BaseItem> EventSelfDestory;
+        public Action<BaseItem> EventSelfDestroy;
         // ---------------------------
         
         public bool isSelfDestory;
@@ -74,7 +74,7 @@ namespace FIX.Zendano
             EventChangeOriginScale += (f) => { };
             EventChangeValue += (f) => { };
             EventUseItem += (i) => { };
-            EventSelfDestory += (i) => { };
+            EventSelfDestroy += (i) => { };
 
             if (NetworkManager.singleton)
             {
@@ -93,18 +93,18 @@ namespace FIX.Zendano
             // The self-destroy timer runs only offline (no NetworkManager) or on the server.
             if (NetworkManager.singleton == null || NetworkManagerController.IsServer) {
                 if (isSelfDestory) {
-                    StartCoroutine(CoSelfDestory());
+                    StartCoroutine(CoSelfDestroy());
                 }
             }
         }
 
-        IEnumerator CoSelfDestory()
+        IEnumerator CoSelfDestroy()
         {
             yield return new WaitForSeconds(selfDestoryDelay);
             // The item shrinks in 0.2s, well inside the 2s before the object is removed.
             DOChangeScale(0f);
 
-            EventSelfDestory.Invoke(this);
+            EventSelfDestroy.Invoke(this);
 
             Destroy(gameObject, 2f);
         }
@@ -123,12 +123,12 @@ namespace FIX.Zendano
             {
                 case EItemType.HealthPack:
                     targetPlayer.Heal(value, targetPlayer.healFactor);
-                    targetPlayer.SpawnParticle(2, transform.position);
+                    targetPlayer.SpawnParticle((int)EParticleType.Eat, transform.position);
                     break;
 
                 case EItemType.ExperiencePoint:
                     targetPlayer.experience.AddExp((int)value);
-                    targetPlayer.SpawnParticle(2, transform.position);
+                    targetPlayer.SpawnParticle((int)EParticleType.Eat, transform.position);
                     break;
 
                 case EItemType.None:
@@ -179,7 +179,7 @@ namespace FIX.Zendano
             EventChangeOriginScale = null;
             EventChangeValue = null;
             EventUseItem = null;
-            EventSelfDestory = null;
+            EventSelfDestroy = null;
         }
 
         public void DOChangeScale(float targetScale)

@@ -55,7 +55,7 @@ namespace FIX.Zendano
         #endregion
 
         #region Coroutines
-        private Coroutine routineHPReginPerSec;
+        private Coroutine routineHPRegenPerHalfSec;
 
         private Coroutine routineBoost;
         #endregion
@@ -644,7 +644,7 @@ namespace FIX.Zendano
             IsDead = false;            
             // Regen runs until Dead stops it. Each tick adds hpRegenAmount every hpRegenDelay
             // seconds and never goes past MaxHP.
-            routineHPReginPerSec = StartCoroutine(CoHPRegenPerHalfSec());
+            routineHPRegenPerHalfSec = StartCoroutine(CoHPRegenPerHalfSec());
         }
 
         protected override void Start()
@@ -1179,7 +1179,7 @@ namespace FIX.Zendano
                         // Only a draw pushes this player away. The direction points from the other
                         // block to this one.
                         EventContactDraw((transform.position - otherBlock.transform.position).normalized);
-                        SpawnParticle(3, otherBlock.transform.position);
+                        SpawnParticle((int)EParticleType.Draw, otherBlock.transform.position);
 
                         PlaySFX(ESFXType.SFX_BlockContactPlayer);
 
@@ -1240,7 +1240,7 @@ namespace FIX.Zendano
             }
 
             // The bar target is a 0–1 fraction. 45 of 60 gives 0.75.
-            interpolatorHP.TargetValue = (double)hp / (double)MaxHP;
+            interpolatorHP.TargetValue = (double)hp / MaxHP;
         }
 
         public void ShowTextHPChanged(float value, bool isHeal = false)
@@ -1464,10 +1464,10 @@ namespace FIX.Zendano
             Damage = DefaultDamage * experience.Attack;
 
             // 이건 결정이 난 것이다. 체력 밸런싱은 이렇게 해보자.
-            float ratio = (float)HP / (float)MaxHP;
+            float ratio = (float)HP / MaxHP;
             // MaxHP is set before HP so the new HP is measured against the new maximum.
             MaxHP = (int)(defaultMaxHP * experience.Health);
-            HP = (int)((float)MaxHP * ratio);
+            HP = (int)(MaxHP * ratio);
 
             Accel = DefaultAccel * experience.Speed;
             MaxIdleSqrMagnitude = DefaultMaxIdleSqrMagnitude * experience.Speed;
@@ -1613,7 +1613,7 @@ namespace FIX.Zendano
             }
         }
 
-        public override int GetScoreBySclaeType(EScaleType scaleType)
+        public override int GetScoreByScaleType(EScaleType scaleType)
         {
             // A kill is worth half the victim's score, from rewardData when present and otherwise
             // from the local Score field. Integer division, so an odd score loses 1.
@@ -1638,10 +1638,10 @@ namespace FIX.Zendano
             // Colliders go off first so no further contacts land during the death sequence.
             PrepareDie();
 
-            if (routineHPReginPerSec != null)
+            if (routineHPRegenPerHalfSec != null)
             {
-                StopCoroutine(routineHPReginPerSec);
-                routineHPReginPerSec = null;
+                StopCoroutine(routineHPRegenPerHalfSec);
+                routineHPRegenPerHalfSec = null;
             }
 
             // The piece shrinks to nothing, and Respawned scales it back.
@@ -1651,10 +1651,10 @@ namespace FIX.Zendano
             
             if (!NetworkManager.singleton)
             {
-                Transform ts = SpawnManager.SpawnParticle(EParticleType.Die, transform.position);
-                if (ts != null)
+                Transform particle = SpawnManager.SpawnParticle(EParticleType.Die, transform.position);
+                if (particle != null)
                 {
-                    ts.localScale = transform.localScale * 2;
+                    particle.localScale = transform.localScale * 2;
 
                     PlaySFX(ESFXType.SFX_Dead);
                     Vibrate(EVibrateType.Vibe_Dead);
@@ -1677,7 +1677,7 @@ namespace FIX.Zendano
                 // Exp and score go to the killer only when it is a player. Other attackers give
                 // nothing, and the exp is still spread below.
                 GiveExperience(aPlayer, exp);
-                aPlayer.AddScore(GetScoreBySclaeType(ScaleType));
+                aPlayer.AddScore(GetScoreByScaleType(ScaleType));
 
                 if (NetworkManager.singleton != null)
                 {

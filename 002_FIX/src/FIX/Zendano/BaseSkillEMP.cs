@@ -102,7 +102,7 @@ namespace FIX.Zendano
 				}
 				else
 				{
-					owner.SpawnParticle(5, block.transform.position);
+					owner.SpawnParticle((int)EParticleType.EmpDead, block.transform.position);
 					block.Dead(null);
 				}
 			}

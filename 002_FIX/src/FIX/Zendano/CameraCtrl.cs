@@ -21,15 +21,15 @@ namespace FIX.Zendano
         public bool isFollowRotate = false;
         public float followFactor = 0.1f;        
         [HideInInspector]
-        public Vector3 beforePosition = new Vector3(0, 0, 0);
+        public Vector3 beforePosition = Vector3.zero;
         [HideInInspector]
-        public Vector3 beforeCamOffset = new Vector3(0, 0, 0);
+        public Vector3 beforeCamOffset = Vector3.zero;
 
         private Transform followTarget;
         private float followDuration;
 
         // Zoom 관련
-        private bool isZoming;
+        private bool isZooming;
         public float zoomFactor = 0.1f;
         private float zoomDuration;
         public float targetOrthoSize;
@@ -204,19 +204,19 @@ namespace FIX.Zendano
 
             zoomDuration = duration;
             targetOrthoSize = orthoSize;
-            isZoming = true;
+            isZooming = true;
         }
 
         private void StopZoom()
         {
-            isZoming = false;
+            isZooming = false;
             zoomDuration = -1;
             mainCam.DOOrthoSize(beforeOrthoSize, 1f);
         }
 
         private void Zoom()
         {
-            if (!isZoming)
+            if (!isZooming)
                 return;
 
             if (zoomDuration < 0)

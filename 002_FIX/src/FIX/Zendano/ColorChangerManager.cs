@@ -50,7 +50,7 @@ namespace FIX.Zendano
         void Awake()
         {
             // A server has no visuals to recolour, so it skips all setup. The arrays then stay
-            // null and RefleshColor would throw if it were ever reached.
+            // null and RefreshColor would throw if it were ever reached.
             if (NetworkManager.singleton && NetworkManagerController.IsServer)
             {
                 return;
@@ -163,12 +163,12 @@ namespace FIX.Zendano
             // assumes 0 to 2 are the three real shape values.
             for (int i = 0; i < 3; ++i)
             {
-                RefleshColor(false, shapeType, (EShapeType)i);
-                RefleshColor(true, shapeType, (EShapeType)i);
+                RefreshColor(false, shapeType, (EShapeType)i);
+                RefreshColor(true, shapeType, (EShapeType)i);
             }
         }
 
-        public void RefleshColor(bool isPlayer, 
+        public void RefreshColor(bool isPlayer, 
                                  EShapeType baseType,
                                  EShapeType otherType)
         {

@@ -65,13 +65,13 @@ namespace FIX.Zendano
 
             for(int i=0;i<R.maxLevel;++i)
             {
-                GameDataEditor.GDElevelData tdat = new GameDataEditor.GDElevelData((i+1).ToString());
+                GameDataEditor.GDElevelData levelData = new GameDataEditor.GDElevelData((i+1).ToString());
                 arrExperienceInfo[i] = new ExperienceInfo();
                 arrExperienceInfo[i].level = i+1;
-                arrExperienceInfo[i].LevelUpExp = tdat.levelUpExp;
-                arrExperienceInfo[i].attack = tdat.attack;
-                arrExperienceInfo[i].health = tdat.health;
-                arrExperienceInfo[i].speed = tdat.speed;
+                arrExperienceInfo[i].LevelUpExp = levelData.levelUpExp;
+                arrExperienceInfo[i].attack = levelData.attack;
+                arrExperienceInfo[i].health = levelData.health;
+                arrExperienceInfo[i].speed = levelData.speed;
             }
 
             // TLS connections are accepted only when certificate validation reports no errors.
@@ -87,11 +87,11 @@ namespace FIX.Zendano
             }
             
             {
-                var rio = Resources.Load<AmazonRegionIconMap>("AmazonRegionIcons");
+                var icons = Resources.Load<AmazonRegionIconMap>("AmazonRegionIcons");
                 AmazonRegionIconMap = new Dictionary<RegionEndpoint, Sprite> {
-                    { RegionEndpoint.APNortheast2, rio.RepublicOfKorea },
-                    { RegionEndpoint.USWest2, rio.USA },
-                    { RegionEndpoint.EUWest1, rio.Europe },
+                    { RegionEndpoint.APNortheast2, icons.RepublicOfKorea },
+                    { RegionEndpoint.USWest2, icons.USA },
+                    { RegionEndpoint.EUWest1, icons.Europe },
                 };
             }
 

@@ -42,7 +42,7 @@ namespace FIX.Zendano
         private void Start()
         {
             DOChangeScale(GetScaleByType(ScaleType));
-            ChangeAbiltyType(AbilityType);
+            ChangeAbilityType(AbilityType);
         }
 
         private void Update()
@@ -91,7 +91,7 @@ namespace FIX.Zendano
             mainScaleTweener = transform.DOScale(targetScale, 0.2f).OnComplete(delegate { mainScaleTweener = null; });
         }
 
-        protected virtual void ChangeAbiltyType(EAbilityType abilityType)
+        protected virtual void ChangeAbilityType(EAbilityType abilityType)
         {
             if (InlineMesh)
             {

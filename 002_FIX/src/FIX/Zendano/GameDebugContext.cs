@@ -23,13 +23,13 @@ namespace FIX.Zendano {
 			Status.text = string.Empty;
 			DevToken.text = DataManager.DevToken ?? string.Empty;
 
-			var cmm = NetworkManagerController.Instance.ClientNetMsgHandler;
-			cmm.OnDebugActionResponse += OnDebugActionResponse;
+			var handler = NetworkManagerController.Instance.ClientNetMsgHandler;
+			handler.OnDebugActionResponse += OnDebugActionResponse;
 		}
 
 		private void OnDisable() {
-			var cmm = NetworkManagerController.Instance.ClientNetMsgHandler;
-			cmm.OnDebugActionResponse -= OnDebugActionResponse;
+			var handler = NetworkManagerController.Instance.ClientNetMsgHandler;
+			handler.OnDebugActionResponse -= OnDebugActionResponse;
 		}
 
 		protected void OnDebugActionResponse(NetMsg.DebugActionResponse msg) {

@@ -16,7 +16,7 @@ namespace FIX.Zendano {
 		public GameObject InProgressImage;
 
 		async private void Awake() {
-			var op = "Start";
+			var nextScene = "Start";
 
 			// First-run setup runs only in Release mode and outside batch mode. Development builds
 			// always load Start.
@@ -32,8 +32,8 @@ namespace FIX.Zendano {
 						// An empty Task is used as a one-shot signal. The scene's change event
 						// runs it synchronously, which completes the await.
 						var t = new Task(() => { });
-						Action<bool> h1 = (v) => { t.RunSynchronously(); };
-						EUUserConsentSceneManager.OnEUUserConsentChange += h1;
+						Action<bool> onConsent = (v) => { t.RunSynchronously(); };
+						EUUserConsentSceneManager.OnEUUserConsentChange += onConsent;
 
 						var aop = Utils.AddOneScene("EUUserConsent");
 						aop.completed += (ao) => {
@@ -42,12 +42,12 @@ namespace FIX.Zendano {
 						// Waits until consent is given. The handler is removed afterwards so a
 						// later change cannot run the finished task again.
 						await t;
-						EUUserConsentSceneManager.OnEUUserConsentChange -= h1;
+						EUUserConsentSceneManager.OnEUUserConsentChange -= onConsent;
 
 						InProgressImage.SetActive(true);
 						t = new Task(() => { });
-						Action<RegionEndpoint> h2 = (r) => { t.RunSynchronously(); };
-						AppSettings.OnAWSRegionChange += h2;
+						Action<RegionEndpoint> onRegion = (r) => { t.RunSynchronously(); };
+						AppSettings.OnAWSRegionChange += onRegion;
 
 						// begin service region selector scene
 						aop = Utils.AddOneScene("ServiceRegionSelector");
@@ -55,7 +55,7 @@ namespace FIX.Zendano {
 							InProgressImage.SetActive(false);
 						};
 						await t;
-						AppSettings.OnAWSRegionChange -= h2;
+						AppSettings.OnAWSRegionChange -= onRegion;
 
 						InProgressImage.SetActive(true);
 
@@ -65,16 +65,16 @@ namespace FIX.Zendano {
 
 						PlayerPrefs.SetString("FIX.Chanzio.FirstSetup", true.ToString());
 
-						op = "Tutorial";
+						nextScene = "Tutorial";
 					}
 				} catch (Exception e) {
-					// Any failure is logged, and the game still loads op, which is Start unless
-					// setup completed.
+					// Any failure is logged, and the game still loads nextScene, which is Start
+					// unless setup completed.
 					Debug.LogError(e.ToString());
 				}
 			}
 
-			SceneManager.LoadSceneAsync(op);
+			SceneManager.LoadSceneAsync(nextScene);
 		}
 	}
 }

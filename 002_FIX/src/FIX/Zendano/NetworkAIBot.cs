@@ -43,7 +43,7 @@ namespace FIX.Zendano {
 					}
 				}
 
-				RpcSpawnParticle(0, transform.position);
+				RpcSpawnParticle((int)EParticleType.Appear, transform.position);
 
 				// Sets the collider radius to 0.55 after spawning.
 				basePlayer.mainCollider.radius = 0.55f;

@@ -89,10 +89,10 @@ namespace FIX.Zendano
 		{
 			networkAttack = attack;
 		}
-		public void SyncHealth(float heatlh)
+		public void SyncHealth(float health)
 		{
-			baseExperience.Health = heatlh;
-			networkHealth = heatlh;
+			baseExperience.Health = health;
+			networkHealth = health;
 		}
 		public void OnChangeHealth(float health)
 		{

@@ -110,7 +110,7 @@ namespace FIX.Zendano
 
 
             networkAddress = ProgramConfig.Singleton.TargetAddress;
-            networkPort = (int)ProgramConfig.Singleton.TargetPort;
+            networkPort = ProgramConfig.Singleton.TargetPort;
             maxConnections = ProgramConfig.Singleton.MaxConnections;
 
             switch (ProgramConfig.Singleton.Mode)

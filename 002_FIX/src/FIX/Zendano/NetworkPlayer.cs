@@ -88,7 +88,7 @@ namespace FIX.Zendano
         [SyncVar(hook = "SyncVisibleRange")]
         public float networkVisibleRange = 6;
 
-        [SyncVar(hook = "SyncAttackDealy")]
+        [SyncVar(hook = "SyncAttackDelay")]
         public float networkAttackDelay = 0.15f;
 
         [SyncVar(hook = "SyncFirstRanker")]
@@ -198,7 +198,7 @@ namespace FIX.Zendano
             basePlayer.EventChangeBoostGaugeRecoveryPerSec += OnChangeBoostGaugeRecoveryPerSec;
             basePlayer.EventChangeBoostGaugeConsumptionPerSec += OnChangeBoostGaugeConsumptionPerSec;
             basePlayer.EventChangeVisibleRange += OnChangeVisibleRange;
-            basePlayer.EventChangeAttackDelay += OnChangeAttackDealy;
+            basePlayer.EventChangeAttackDelay += OnChangeAttackDelay;
             basePlayer.EventChangeFirstRanker += OnChangeFirstRanker;
             basePlayer.EventChangeTopRanker += OnChangeTopRanker;
             basePlayer.EventChangePlayerState += OnChangePlayerState;
@@ -392,14 +392,14 @@ namespace FIX.Zendano
             networkVisibleRange = visibleRange;
         }
 
-        public void SyncAttackDealy(float attackDelay)
+        public void SyncAttackDelay(float attackDelay)
         {
             basePlayer.AttackDelay = attackDelay;
 
             networkAttackDelay = attackDelay;
         }
 
-        public void OnChangeAttackDealy(float attackDelay)
+        public void OnChangeAttackDelay(float attackDelay)
         {
             networkAttackDelay = attackDelay;
         }
@@ -619,8 +619,8 @@ namespace FIX.Zendano
 
             basePlayer.DOChangeScale(0.0f);
 
-            Transform pst = SpawnManager.SpawnParticle(EParticleType.Die, transform.position);
-            pst.localScale = transform.localScale * 2.0f;
+            Transform particle = SpawnManager.SpawnParticle(EParticleType.Die, transform.position);
+            particle.localScale = transform.localScale * 2.0f;
 
             // die vibration과 event dead는 local 일때만, networek sound는 주위에 있는 것도.
             if(isLocalPlayer == false && ChanzioUtils.CheckVisibleDistance(DataManager.localPlayer.transform.position, transform.position, DataManager.localPlayer.VisibleRange) == false )

@@ -38,7 +38,7 @@ namespace FIX.Zendano {
 		
 		void Awake() {
 			var options = new List<Dropdown.OptionData>();
-			var currentRegio = AppSettings.AWSRegion;
+			var currentRegion = AppSettings.AWSRegion;
 			Sprite icon;
 			this.__list = new List<RegionEndpoint>();
 			foreach(var kv in ProgramConfig.AWS.ConfigMap) {
@@ -52,11 +52,11 @@ namespace FIX.Zendano {
 			this.RegionDropdown.AddOptions(options);
 			// With no saved region, detection runs at once; when it finishes it saves a region and
 			// unloads this scene.
-			if(currentRegio == null) {
+			if(currentRegion == null) {
 				this.OnAutoDetect();
 			} else {
 				// IndexOf returns -1 if the saved region is not in the config map.
-				this.RegionDropdown.value = this.__list.IndexOf(currentRegio);
+				this.RegionDropdown.value = this.__list.IndexOf(currentRegion);
 			}
 			
 			this.TitleText.text = DataManager.Locale.IDS_scene_ServiceRegionSelector_title;

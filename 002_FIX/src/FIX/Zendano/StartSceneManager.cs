@@ -200,12 +200,12 @@ namespace FIX.Zendano {
 
 		protected void __setRegionImage() {
 			var r = AppSettings.AWSRegion;
-			Sprite progPic = null;
+			Sprite regionIcon = null;
 			if(r != null) {
 				// With no icon mapped, the sprite is cleared. With no region at all, the old image
 				// is kept.
-				DataManager.AmazonRegionIconMap.TryGetValue(r, out progPic);
-				this.RegionImage.sprite = progPic;
+				DataManager.AmazonRegionIconMap.TryGetValue(r, out regionIcon);
+				this.RegionImage.sprite = regionIcon;
 			}
 		}
 		

@@ -186,7 +186,7 @@ namespace FIX.Zendano
                     break;
                     //데미지 입기 추가
                 case ETutorialStage.Tutorial_3_TakeDamage:
-                    bool isDead_0 = false;
+                    bool damageBlockDead = false;
                     BaseBlock spawnDamageBlock = null;
                     uiManager.touchJoystick.gameObject.SetActive(true);
                     uiManager.PanelExperience.SetActive(true);
@@ -195,12 +195,12 @@ namespace FIX.Zendano
                     player.SetPosition(new Vector3(0, 2, player.transform.position.z));
                     spawnDamageBlock = SpawnTutorialBlock(new Vector3(0, -2, -0.5f), EShapeType.Triangle, EScaleType.Midium);
                     spawnDamageBlock.EventDead += (player) => {
-                        isDead_0 = true;
+                        damageBlockDead = true;
                     };
                     yield return new WaitForSeconds(0.8f);
                     arrPanelTutorial[4].SetActive(true);
                     player.PlayerState = EPlayerState.Idle;
-                    yield return new WaitUntil(() => isDead_0);
+                    yield return new WaitUntil(() => damageBlockDead);
                     arrPanelTutorial[4].SetActive(false);
                     arrPanelTutorial[5].SetActive(true);
                     yield return new WaitForSeconds(1.0f);

@@ -296,11 +296,11 @@ public partial class UIManager : MonoBehaviour {
         }
 
         if ( imgDanger.enabled ) {
-            var triDngColor = imgDanger.color;
+            var dangerColor = imgDanger.color;
             // Alpha swings between 0 and 254/255 with the sine. It eases toward that value instead
             // of snapping to it.
-            triDngColor.a = (127 + timeSin * 127) / 255f;
-            imgDanger.color = Color.Lerp(imgDanger.color, triDngColor, 8 * Time.deltaTime);
+            dangerColor.a = (127 + timeSin * 127) / 255f;
+            imgDanger.color = Color.Lerp(imgDanger.color, dangerColor, 8 * Time.deltaTime);
 
             // Once HP is above 30 %, the warning is hidden only after it has faded in past 0.1
             // alpha, so a warning that has just appeared is not cut off at once.
@@ -444,7 +444,7 @@ public partial class UIManager : MonoBehaviour {
     protected void __updateScoreboardUI() {
         var records = DataManager.Scoreboard.Records;
         // A negative code means the name is shown without a "#code" suffix.
-        System.Func<string, int, string> addcode = (string name, int code) => {
+        System.Func<string, int, string> withCode = (string name, int code) => {
             if ( code >= 0 ) {
                 return $"{name}#{code}";
             }
@@ -455,7 +455,7 @@ public partial class UIManager : MonoBehaviour {
                     i < records.Length && i < arrUIScore.Length; ++i ) {
             var record = records[i];
             var ui = arrUIScore[i];
-            ui.TextName.text = addcode(records[i].DisplayName, records[i].DisplayCode);
+            ui.TextName.text = withCode(records[i].DisplayName, records[i].DisplayCode);
             ui.TextRank.text = record.Place.ToString();
             ui.TextLevel.text = $"Lv. {record.Level}";
             ui.TextScore.text = record.Score.ToString();
@@ -494,8 +494,8 @@ public partial class UIManager : MonoBehaviour {
             yield return new WaitForSeconds(TargeterUIUpdateInterval);
             if ( localPlayer != null && !localPlayer.IsDead ) {
                 var players = new List<BasePlayer>(Object.FindObjectsOfType<BasePlayer>());
-                PlayerScoreComparer cmper = new PlayerScoreComparer();
-                players.Sort(cmper);
+                PlayerScoreComparer comparer = new PlayerScoreComparer();
+                players.Sort(comparer);
 
                 // Targets are cleared each pass. Only the players ranked above the local player
                 // get an arrow, in the first slots in score order. Filling stops when the loop
@@ -534,11 +534,11 @@ public partial class UIManager : MonoBehaviour {
         // The server omitted the local player from the board, so a row for the local player is
         // built from local state and the server's YourPlace.
         if ( localPlayer != null && !localPlayer.IsDead && !DataManager.Scoreboard.HasLocalPlayer ) {
-            var localp_srec = new ScoreData();
-            localp_srec.DisplayName = localPlayer.UserName;
-            localp_srec.Level = localPlayer.experience.Level;
-            localp_srec.Score = localPlayer.rewardData.Score;
-            localp_srec.Place = msg.YourPlace;
+            var localRecord = new ScoreData();
+            localRecord.DisplayName = localPlayer.UserName;
+            localRecord.Level = localPlayer.experience.Level;
+            localRecord.Score = localPlayer.rewardData.Score;
+            localRecord.Place = msg.YourPlace;
             found = false;
             // The battle code is shown only when another record shares the same display name, to
             // tell the two apart; -1 means no suffix.
@@ -549,10 +549,10 @@ public partial class UIManager : MonoBehaviour {
                 }
             }
             if ( found )
-                localp_srec.DisplayCode = localPlayer.BattleCode;
+                localRecord.DisplayCode = localPlayer.BattleCode;
             else
-                localp_srec.DisplayCode = -1;
-            DataManager.Scoreboard.InsertLocalPlayer(localp_srec, arrUIScore.Length);
+                localRecord.DisplayCode = -1;
+            DataManager.Scoreboard.InsertLocalPlayer(localRecord, arrUIScore.Length);
         }
 
         __updateScoreboardUI();
@@ -563,10 +563,9 @@ public partial class UIManager : MonoBehaviour {
         DOTween.To(x => mainCanvasGroup.alpha = x, 1f, 0f, 1f);
         DOTween.To(x => fastChangeCanvasGroup.alpha = x, 1f, 0f, 1f);
 
-        var boost_txt = PanelBoost;
         // Any running boost pulse or shake is killed first, so the scale-back is not overridden.
-        boost_txt.transform.DOKill(false);
-        boost_txt.transform.DOScale(Vector3.one, 0.3f);
+        PanelBoost.transform.DOKill(false);
+        PanelBoost.transform.DOScale(Vector3.one, 0.3f);
     }
 
     void OnPlayerRespawned() {
@@ -577,25 +576,23 @@ public partial class UIManager : MonoBehaviour {
     }
 
     void OnBeginBoost() {
-        var boost_txt = PanelBoost;
         // Kills the previous scale or shake and resets the scale, so repeated boosts always start
         // from 1.
-        boost_txt.transform.DOKill(false);
-        boost_txt.transform.localScale = Vector3.one;
-        boost_txt.transform.DOScale(Vector3.one * 1.2f, 0.15f).SetEase(Ease.OutQuad);
-        boost_txt.transform.DOShakePosition(10, Vector3.one * 4f, 5, 90, false, true);
+        PanelBoost.transform.DOKill(false);
+        PanelBoost.transform.localScale = Vector3.one;
+        PanelBoost.transform.DOScale(Vector3.one * 1.2f, 0.15f).SetEase(Ease.OutQuad);
+        PanelBoost.transform.DOShakePosition(10, Vector3.one * 4f, 5, 90, false, true);
 
         btnBoost.transform.DOKill(false);
         btnBoost.transform.DOScale(Vector3.one * 1.3f, 0.2f);
     }
 
     void OnEndBoost() {
-        var boost_txt = PanelBoost;
-        boost_txt.transform.DOKill(false);
-        boost_txt.transform.DOScale(Vector3.one, 0.15f).SetEase(Ease.InQuad);
+        PanelBoost.transform.DOKill(false);
+        PanelBoost.transform.DOScale(Vector3.one, 0.15f).SetEase(Ease.InQuad);
         // Snaps back to the stored position after killing the shake, which would otherwise stop at
         // an offset.
-        boost_txt.transform.position = panelBoostOriginPos;
+        PanelBoost.transform.position = panelBoostOriginPos;
 
         btnBoost.transform.DOKill(false);
         btnBoost.transform.DOScale(Vector3.one, 0.2f);
@@ -622,8 +619,8 @@ public partial class UIManager : MonoBehaviour {
 
     public void OnBtnExit() {
         // The menu is added only if the summary scene is not already loaded.
-        var sphere_scene = SceneManager.GetSceneByName("GameSummary");
-        if ( sphere_scene.isLoaded == false )
+        var summaryScene = SceneManager.GetSceneByName("GameSummary");
+        if ( summaryScene.isLoaded == false )
             Utils.AddOneScene("GameMenu");
     }
 
