@@ -550,8 +550,7 @@ namespace FIX.Zendano
 				// The player may be destroyed during the waits above, so it is checked again
 				// before being touched.
 				if (player) {
-					Collider2D[] hits;
-					hits = Physics2D.OverlapCircleAll(player.transform.position, 6, LayerMask.GetMask("Block", "Player"));
+					Collider2D[] hits = Physics2D.OverlapCircleAll(player.transform.position, 6, LayerMask.GetMask("Block", "Player"));
 					foreach (var hit in hits) {
 						if (hit != null) {
 							// Pushes nearby blocks and players outward from the new spawn point. A
@@ -580,11 +579,9 @@ namespace FIX.Zendano
 		}
 
 		BaseBlock SpawnRandomBlock(Vector3 pos) {
-			BaseBlock newBlock = null;
-
 			var shapeType = GetSmallestBlockShape();
 
-			newBlock = Instantiate(arrBlockPrefab[(int)shapeType], pos, Quaternion.Euler(new Vector3(0, 0, Random.Range(0, 360f)))).GetComponent<BaseBlock>();
+			BaseBlock newBlock = Instantiate(arrBlockPrefab[(int)shapeType], pos, Quaternion.Euler(new Vector3(0, 0, Random.Range(0, 360f)))).GetComponent<BaseBlock>();
 			newBlock.EventDead += OnDeadBlock;
 			ChoiceRandomBlock(newBlock);
 
@@ -595,11 +592,9 @@ namespace FIX.Zendano
 
 
 		BaseItem SpawnRandomItem(Vector3 pos) {
-			BaseItem newItem = null;
-
 			EItemType itemType = GetSmallestItem();
 
-			newItem = Instantiate(arrItemPrefab[(int)itemType], pos, Quaternion.identity).GetComponent<BaseItem>();
+			BaseItem newItem = Instantiate(arrItemPrefab[(int)itemType], pos, Quaternion.identity).GetComponent<BaseItem>();
 			newItem.EventUseItem += OnUseItem;
 
 			++curItemSpawnCnt;
@@ -608,10 +603,8 @@ namespace FIX.Zendano
 		}
 
 		BaseAIBot SpawnRandomAIBot(Vector3 pos) {
-			BaseAIBot newAIBot = null;
-
-			newAIBot = Instantiate(aiBotPrefab, pos, Quaternion.identity).GetComponent<BaseAIBot>();
-			newAIBot.EventDead += (OnDeadAIBot); 
+			BaseAIBot newAIBot = Instantiate(aiBotPrefab, pos, Quaternion.identity).GetComponent<BaseAIBot>();
+			newAIBot.EventDead += OnDeadAIBot;
 
 			++curAIBotSpawnCnt;
 
@@ -675,10 +668,9 @@ namespace FIX.Zendano
             // Each piece is worth 5 plus an even share of exp, with the share rounded down by
             // integer division. For example, 100 exp split into 4 gives 30 each. If exp is
             // non-zero, cnt must not be 0, or the division throws.
-            BaseItem baseItem = null;
 
 			for (int i = 0; i < cnt; ++i) {
-				baseItem = Instantiate(itemExperiencePointPrefab, position, Quaternion.identity).GetComponent<BaseItem>();
+				BaseItem baseItem = Instantiate(itemExperiencePointPrefab, position, Quaternion.identity).GetComponent<BaseItem>();
 
 				// Scale grows with value. A value of 30 gives 0.8 + 0.18 = 0.98.
 				baseItem.OriginScale = 0.8f + spawnItemValue * 0.006f;

@@ -55,7 +55,7 @@ namespace FIX.Zendano
         #endregion
 
         #region Coroutines
-        private Coroutine routineHPRegenPerHalfSec;
+        private Coroutine routineHPRegen;
 
         private Coroutine routineBoost;
         #endregion
@@ -504,7 +504,7 @@ namespace FIX.Zendano
             {
                 // In UNET, connectionToClient is set only on the server, so this is true only
                 // server-side for a player with a network object.
-                return networkPlayer != null && networkPlayer.connectionToClient != null ? true : false;
+                return networkPlayer != null && networkPlayer.connectionToClient != null;
             }
         }
         #endregion
@@ -644,7 +644,7 @@ namespace FIX.Zendano
             IsDead = false;            
             // Regen runs until Dead stops it. Each tick adds hpRegenAmount every hpRegenDelay
             // seconds and never goes past MaxHP.
-            routineHPRegenPerHalfSec = StartCoroutine(CoHPRegenPerHalfSec());
+            routineHPRegen = StartCoroutine(CoHPRegen());
         }
 
         protected override void Start()
@@ -706,7 +706,7 @@ namespace FIX.Zendano
                         DataManager.cameraCtrl.Init();
                         BlockContainer.uiManager = FindObjectOfType<UIManager>();
                         StartCoroutine(CoInputProcess());
-                        StartCoroutine(CoUpdatePlayerMaker());
+                        StartCoroutine(CoUpdatePlayerMarker());
 
                         PlayerPrefs.SetInt("user_code", BattleCode);
                     }
@@ -723,7 +723,7 @@ namespace FIX.Zendano
                 RegisterPlayerEvent();
                 BlockContainer.uiManager = FindObjectOfType<UIManager>();
                 StartCoroutine(CoInputProcess());
-                StartCoroutine(CoUpdatePlayerMaker());
+                StartCoroutine(CoUpdatePlayerMarker());
 
                 PlayerPrefs.SetInt("user_code", BattleCode);
 
@@ -741,7 +741,7 @@ namespace FIX.Zendano
             {
                 if (c.attachedRigidbody)
                 {
-                    c.attachedRigidbody.AddForce(((c.transform.position - transform.position)).normalized * 3, ForceMode2D.Impulse);
+                    c.attachedRigidbody.AddForce((c.transform.position - transform.position).normalized * 3, ForceMode2D.Impulse);
                 }
             }
 
@@ -987,7 +987,7 @@ namespace FIX.Zendano
             }
         }
 
-        private IEnumerator CoUpdatePlayerMaker()
+        private IEnumerator CoUpdatePlayerMarker()
         {
             // Every 0.5 s, markers of other players are shown when the visibility checker reports
             // them visible and hidden otherwise. Their colour follows their current shape.
@@ -1028,7 +1028,7 @@ namespace FIX.Zendano
 
         }
 
-        private IEnumerator CoHPRegenPerHalfSec()
+        private IEnumerator CoHPRegen()
         {
             while (true)
             {
@@ -1638,10 +1638,10 @@ namespace FIX.Zendano
             // Colliders go off first so no further contacts land during the death sequence.
             PrepareDie();
 
-            if (routineHPRegenPerHalfSec != null)
+            if (routineHPRegen != null)
             {
-                StopCoroutine(routineHPRegenPerHalfSec);
-                routineHPRegenPerHalfSec = null;
+                StopCoroutine(routineHPRegen);
+                routineHPRegen = null;
             }
 
             // The piece shrinks to nothing, and Respawned scales it back.

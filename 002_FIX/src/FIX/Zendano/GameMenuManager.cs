@@ -21,8 +21,8 @@ namespace FIX.Zendano {
 		};
 		protected List<bool> __debugCombination = new List<bool>();
 		public Selectable[] Interactibles = new Selectable[0];
-		protected bool? __lastDbgKey;
-		protected Coroutine __crCombReset;
+		protected bool? __lastDebugKey;
+		protected Coroutine __debugCombinationResetHandle;
 
 		/// <summary>
 		/// Forgets a partial sequence after 10 seconds without input. Each new key restarts this
@@ -83,24 +83,24 @@ namespace FIX.Zendano {
 
 		public void OnBtnDbgLeft() {
 			__debugCombination.Add(true);
-			__onDbgComb();
+			__onDebugCombinationKey();
 		}
 
 		public void OnBtnDbgRight() {
 			__debugCombination.Add(false);
-			__onDbgComb();
+			__onDebugCombinationKey();
 		}
 
-		protected void __onDbgComb() {
+		protected void __onDebugCombinationKey() {
 			// Keeps only the last entries, at most the length of the target sequence.
 			while (__debugCombination.Count > __DEBUG_COMBINATION__.Count) {
 				__debugCombination.RemoveAt(0);
 			}
 
-			if (__crCombReset != null) {
-				StopCoroutine(__crCombReset);
+			if (__debugCombinationResetHandle != null) {
+				StopCoroutine(__debugCombinationResetHandle);
 			}
-			__crCombReset = StartCoroutine(__debugCombinationReset());
+			__debugCombinationResetHandle = StartCoroutine(__debugCombinationReset());
 
 			// Prefix match. Any wrong key clears the buffer, so the user must start again from the
 			// first element.
@@ -117,7 +117,7 @@ namespace FIX.Zendano {
 				// Fires only once the whole sequence is entered, then clears so it cannot fire
 				// again at once.
 				if (__debugCombination.Count == __DEBUG_COMBINATION__.Count) {
-					__onDbgCombinationMatch();
+					__onDebugCombinationMatch();
 
 					__debugCombination.Clear();
 				}
@@ -126,7 +126,7 @@ namespace FIX.Zendano {
 			}
 		}
 
-		protected void __onDbgCombinationMatch() {
+		protected void __onDebugCombinationMatch() {
 			ChanzioUtils.SetInteractible(Interactibles, false);
 			SceneManager.UnloadSceneAsync("GameMenu");
 			Utils.AddOneScene("GameDebug");

@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 using System.Collections.Generic;
-using FIX.Zendano;
 
 namespace FIX.Zendano {
 public partial class UIManager : MonoBehaviour {
