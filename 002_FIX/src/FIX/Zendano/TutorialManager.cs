@@ -135,7 +135,7 @@ namespace FIX.Zendano
                 //우선 시작 & 조이스틱......
                 case ETutorialStage.Tutorial_0_Start:
                     player.PlayerState = EPlayerState.Prepare;
-                    arrPanelTutorial[0].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_0_Start].SetActive(true);
                     panelTutorialContinue.SetActive(true);
                     yield return new WaitUntil(() => isTouchScreen);
                     panelTutorialContinue.SetActive(false);
@@ -144,10 +144,10 @@ namespace FIX.Zendano
                     uiManager.touchJoystick.gameObject.SetActive(true);
                     player.PlayerState = EPlayerState.Prepare;
                     joystickMovingTime = 0;
-                    arrPanelTutorial[1].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_1_Joystick].SetActive(true);
                     player.PlayerState = EPlayerState.Idle;
                     yield return new WaitUntil(() => joystickMovingTime > 2);
-                    arrPanelTutorial[1].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_1_Joystick].SetActive(false);
                     uiManager.touchJoystick.gameObject.SetActive(false);
                     yield return new WaitForSeconds(1.0f);
                     // The joystick's touches set the flag too, so it is cleared for a new tap.
@@ -171,11 +171,11 @@ namespace FIX.Zendano
                         isDead = true;
                     };
                     yield return new WaitForSeconds(0.8f);
-                    arrPanelTutorial[2].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_2_0_EatShape].SetActive(true);
                     player.PlayerState = EPlayerState.Idle;
                     yield return new WaitUntil(() => isDead);
-                    arrPanelTutorial[2].SetActive(false);
-                    arrPanelTutorial[3].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_2_0_EatShape].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_2_1_EatShape].SetActive(true);
                     yield return new WaitForSeconds(1.0f);
                     // The earlier tap was consumed, so the flag is cleared to make the player tap
                     // again after the result panel appears.
@@ -198,11 +198,11 @@ namespace FIX.Zendano
                         damageBlockDead = true;
                     };
                     yield return new WaitForSeconds(0.8f);
-                    arrPanelTutorial[4].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_3_0_TakeDamage].SetActive(true);
                     player.PlayerState = EPlayerState.Idle;
                     yield return new WaitUntil(() => damageBlockDead);
-                    arrPanelTutorial[4].SetActive(false);
-                    arrPanelTutorial[5].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_3_0_TakeDamage].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_3_1_TakeDamage].SetActive(true);
                     yield return new WaitForSeconds(1.0f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
@@ -223,11 +223,11 @@ namespace FIX.Zendano
                         isContactBlock = true;
                     };
                     yield return new WaitForSeconds(0.8f);
-                    arrPanelTutorial[6].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_4_0_Draw].SetActive(true);
                     player.PlayerState = EPlayerState.Idle;
                     yield return new WaitUntil(() => isContactBlock);
-                    arrPanelTutorial[6].SetActive(false);
-                    arrPanelTutorial[7].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_4_0_Draw].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_4_1_Draw].SetActive(true);
                     yield return new WaitForSeconds(1.0f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
@@ -255,7 +255,7 @@ namespace FIX.Zendano
                     // Three blocks of growing size are placed in a row to the right of the player
                     // at x = 2, 4 and 6.7.
                     spawnLevelUpBlock.Add(SpawnTutorialBlock(new Vector3(6.7f, 0, -0.5f), EShapeType.Square, EScaleType.Large));
-                    arrPanelTutorial[8].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_5_0_LevelUp].SetActive(true);
                     yield return new WaitForSeconds(1.5f);
                     player.PlayerState = EPlayerState.Idle;
                     uiManager.touchJoystick.gameObject.SetActive(true);
@@ -267,8 +267,8 @@ namespace FIX.Zendano
                     // further level-up before then just sets the flag again.
                     player.experience.EventLevelUp += onLevelUp;
                     yield return new WaitUntil(() => isLevelUp);
-                    arrPanelTutorial[8].SetActive(false);
-                    arrPanelTutorial[9].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_5_0_LevelUp].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_5_1_LevelUp].SetActive(true);
                     yield return new WaitForSeconds(0.8f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
@@ -295,13 +295,13 @@ namespace FIX.Zendano
                     yield return new WaitForSeconds(0.2f);
                     spawnShapeInfoBlock.Add(SpawnTutorialBlock(new Vector3(-1.5f, -1.5f, -0.5f), EShapeType.Square, EScaleType.Midium));
                     spawnShapeInfoBlock.Add(SpawnTutorialBlock(new Vector3(1.5f, -1.5f, -0.5f), EShapeType.Pentagon, EScaleType.Midium));
-                    arrPanelTutorial[10].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_6_0_ShapeInfo].SetActive(true);
                     yield return new WaitForSeconds(1.5f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
                     yield return new WaitUntil(() => isTouchScreen);
                     panelTutorialContinue.SetActive(false);
-                    arrPanelTutorial[10].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_6_0_ShapeInfo].SetActive(false);
                     for (int i = 0; i < spawnShapeInfoBlock.Count; i++)
                     {
                         spawnShapeInfoBlock[i].Dead(null);
@@ -311,13 +311,13 @@ namespace FIX.Zendano
                     player.ShapeType = EShapeType.Square;
                     spawnShapeInfoBlock.Add(SpawnTutorialBlock(new Vector3(-1.5f, -1.5f, -0.5f), EShapeType.Pentagon, EScaleType.Midium));
                     spawnShapeInfoBlock.Add(SpawnTutorialBlock(new Vector3(1.5f, -1.5f, -0.5f), EShapeType.Triangle, EScaleType.Midium));
-                    arrPanelTutorial[11].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_6_1_ShapeInfo].SetActive(true);
                     yield return new WaitForSeconds(1.5f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
                     yield return new WaitUntil(() => isTouchScreen);
                     panelTutorialContinue.SetActive(false);
-                    arrPanelTutorial[11].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_6_1_ShapeInfo].SetActive(false);
                     for (int i = 0; i < spawnShapeInfoBlock.Count; i++)
                     {
                         spawnShapeInfoBlock[i].Dead(null);
@@ -327,13 +327,13 @@ namespace FIX.Zendano
                     player.ShapeType = EShapeType.Pentagon;
                     spawnShapeInfoBlock.Add(SpawnTutorialBlock(new Vector3(-1.5f, -1.5f, -0.5f), EShapeType.Triangle, EScaleType.Midium));
                     spawnShapeInfoBlock.Add(SpawnTutorialBlock(new Vector3(1.5f, -1.5f, -0.5f), EShapeType.Square, EScaleType.Midium));
-                    arrPanelTutorial[12].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_6_2_ShapeInfo].SetActive(true);
                     yield return new WaitForSeconds(1.5f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
                     yield return new WaitUntil(() => isTouchScreen);
                     panelTutorialContinue.SetActive(false);
-                    arrPanelTutorial[12].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_6_2_ShapeInfo].SetActive(false);
                     for (int i = 0; i < spawnShapeInfoBlock.Count; i++)
                     {
                         spawnShapeInfoBlock[i].Dead(null);
@@ -371,10 +371,10 @@ namespace FIX.Zendano
                         boostBot.targetBlock = player;
                         boostBot.watchRadius = 20;
                         boostBot.ShapeType = EShapeType.Pentagon;
-                        arrPanelTutorial[13].SetActive(true);
-                        arrPanelTutorial[14].SetActive(true);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_7_0_Boost].SetActive(true);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_7_1_Boost].SetActive(true);
                         yield return new WaitForSeconds(1.5f);
-                        arrPanelTutorial[15].SetActive(true);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_7_2_Boost].SetActive(true);
                         yield return new WaitForSeconds(0.5f);
                         // isTouchScreen is cleared at the start of every pass, so the tap that
                         // ended a lost round does not start the next round's bot.
@@ -396,9 +396,9 @@ namespace FIX.Zendano
                         panelTutorialContinue.SetActive(true);
                         yield return new WaitUntil(() => isTouchScreen);
                         panelTutorialContinue.SetActive(false);
-                        arrPanelTutorial[13].SetActive(false);
-                        arrPanelTutorial[14].SetActive(false);
-                        arrPanelTutorial[15].SetActive(false);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_7_0_Boost].SetActive(false);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_7_1_Boost].SetActive(false);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_7_2_Boost].SetActive(false);
                         yield return new WaitForSeconds(1.0f);
                     } while (isRestart);
                     // When the loop exits, isTouchScreen is still true from the tap inside the
@@ -423,21 +423,21 @@ namespace FIX.Zendano
                     // skill activation shows panel 18 again and sets isUseEMP.
                     player.skill.EventActivateSkill += () =>
                     {
-                        arrPanelTutorial[18].SetActive(true);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_2_EMP].SetActive(true);
                         isUseEMP = true;
                     };
                     player.PlayerState = EPlayerState.Prepare;
                     player.ShapeType = EShapeType.Triangle;
                     player.SetPosition(new Vector3(0, 1.5f, player.transform.position.z));
                     player.PlayerState = EPlayerState.Idle;
-                    arrPanelTutorial[16].SetActive(true);
-                    arrPanelTutorial[17].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_8_0_EMP].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_8_1_EMP].SetActive(true);
                     // The first part of the stage only ends once the skill fires. The 6 second
                     // pause after it keeps panel 18, shown by the skill handler, visible before
                     // the survival rounds start.
                     yield return new WaitUntil(() => isUseEMP);
                     yield return new WaitForSeconds(6.0f);
-                    arrPanelTutorial[18].SetActive(false);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_8_2_EMP].SetActive(false);
                     // The cooldown is set to 2 here and again at the start of every pass, because
                     // Init on respawn may reset it.
                     player.skill.skillCooltime = 2;
@@ -451,13 +451,13 @@ namespace FIX.Zendano
                         player.PlayerState = EPlayerState.Prepare;
                         player.ShapeType = EShapeType.Triangle;
                         player.SetPosition(new Vector3(0, 1.5f, player.transform.position.z));
-                        BaseAIBot boostBot_1 = SpawnTutorialAiBot(new Vector3(0f, -2.5f, 0f), EShapeType.Triangle);
-                        boostBot_1.targetBlock = player;
-                        boostBot_1.watchRadius = 20;
-                        boostBot_1.ShapeType = EShapeType.Pentagon;
-                        arrPanelTutorial[16].SetActive(true);
-                        arrPanelTutorial[17].SetActive(true);
-                        arrPanelTutorial[19].SetActive(true);
+                        BaseAIBot empBot = SpawnTutorialAiBot(new Vector3(0f, -2.5f, 0f), EShapeType.Triangle);
+                        empBot.targetBlock = player;
+                        empBot.watchRadius = 20;
+                        empBot.ShapeType = EShapeType.Pentagon;
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_0_EMP].SetActive(true);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_1_EMP].SetActive(true);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_3_EMP].SetActive(true);
                         yield return new WaitForSeconds(1.0f);
                         isTouchScreen = false;
                         panelTutorialContinue.SetActive(true);
@@ -465,26 +465,26 @@ namespace FIX.Zendano
                         panelTutorialContinue.SetActive(false);
                         timer = 0;
                         player.PlayerState = EPlayerState.Idle;
-                        boostBot_1.PlayerState = EPlayerState.Boost;
+                        empBot.PlayerState = EPlayerState.Boost;
                         // This uses the same six-second survival rule as the boost stage. timer is
                         // advanced by Update only while tutorialStage is the boost or EMP stage.
                         yield return new WaitUntil(() => timer > 6 || isRestart);
-                        boostBot_1.Dead(null);
-                        Destroy(boostBot_1.gameObject, 0.5f);
+                        empBot.Dead(null);
+                        Destroy(empBot.gameObject, 0.5f);
                         isTouchScreen = false;
                         panelTutorialContinue.SetActive(true);
                         yield return new WaitUntil(() => isTouchScreen);
                         panelTutorialContinue.SetActive(false);
-                        arrPanelTutorial[16].SetActive(false);
-                        arrPanelTutorial[17].SetActive(false);
-                        arrPanelTutorial[19].SetActive(false);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_0_EMP].SetActive(false);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_1_EMP].SetActive(false);
+                        arrPanelTutorial[(int)ETutorialPanel.Panel_8_3_EMP].SetActive(false);
                         yield return new WaitForSeconds(1.0f);
                     } while (isRestart);
                     break;
                 case ETutorialStage.Tutorial_End:
-                    arrPanelTutorial[20].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_End_0].SetActive(true);
                     yield return new WaitForSeconds(1.5f);
-                    arrPanelTutorial[21].SetActive(true);
+                    arrPanelTutorial[(int)ETutorialPanel.Panel_End_1].SetActive(true);
                     yield return new WaitForSeconds(1.5f);
                     isTouchScreen = false;
                     panelTutorialContinue.SetActive(true);
